@@ -1,0 +1,12 @@
+namespace HandPunchServiceManager.Model
+{
+	/// <summary>
+	/// CurrentVersion is zero, so an unassigned field reads as CurrentVersion.
+	/// </summary>
+	public enum DatabaseState
+	{
+		CurrentVersion,
+		OldVersion,
+		DatabaseError
+	}
+}
