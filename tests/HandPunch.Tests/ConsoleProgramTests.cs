@@ -1,0 +1,111 @@
+using System.IO;
+using System.Xml.Linq;
+using Xunit;
+
+namespace HandPunch.Tests
+{
+    public class ConnectionStringSaverTests
+    {
+        [Fact]
+        public void WritesTheTextToTheFile()
+        {
+            var file = Path.Combine(ProgramRunner.TempFolder(), "connection.db");
+
+            var result = ProgramRunner.Run(ProgramRunner.Exe("ConnectionStringSaver"),
+                "\"" + file + "\" \"Data Source=.;Initial Catalog=HandPunchData\"");
+
+            Assert.Equal(0, result.Item1);
+            Assert.Equal("Data Source=.;Initial Catalog=HandPunchData", File.ReadAllText(file));
+        }
+
+        [Fact]
+        public void FewerThanTwoArgumentsReturnMinusTwoSilently()
+        {
+            var result = ProgramRunner.Run(ProgramRunner.Exe("ConnectionStringSaver"), "only-a-file.txt");
+
+            Assert.Equal(-2, result.Item1);
+            Assert.Equal("", result.Item2);
+        }
+
+        [Fact]
+        public void FailedWritePrintsTheMessageAndReturnsMinusOne()
+        {
+            var file = Path.Combine(ProgramRunner.TempFolder(), "missing", "connection.db");
+
+            var result = ProgramRunner.Run(ProgramRunner.Exe("ConnectionStringSaver"), "\"" + file + "\" text");
+
+            Assert.Equal(-1, result.Item1);
+            Assert.NotEqual("", result.Item2);
+        }
+    }
+
+    public class UpdateConfigFileTests
+    {
+        private const string Settings =
+            "<configuration><applicationSettings><HandPunchServiceManager.Properties.Settings>" +
+            "<setting name=\"PathErrorLog\" serializeAs=\"String\"><value>{0}</value></setting>" +
+            "<setting name=\"FullVersion\" serializeAs=\"String\"><value>{1}</value></setting>" +
+            "</HandPunchServiceManager.Properties.Settings></applicationSettings></configuration>";
+
+        private static string Prepare(string newConfig, string oldConfig)
+        {
+            var folder = ProgramRunner.TempFolder();
+            File.Copy(ProgramRunner.Exe("UpdateConfigFile"), Path.Combine(folder, "UpdateConfigFile.exe"));
+            File.WriteAllText(Path.Combine(folder, "HandPunchServiceManager.exe.config"), newConfig);
+            if (oldConfig != null)
+            {
+                File.WriteAllText(Path.Combine(folder, "HandPunchServiceManager.exe.config.old"), oldConfig);
+            }
+            return folder;
+        }
+
+        private static string Value(string folder, string setting)
+        {
+            var doc = XDocument.Load(Path.Combine(folder, "HandPunchServiceManager.exe.config"));
+            foreach (var element in doc.Descendants("setting"))
+            {
+                if ((string)element.Attribute("name") == setting)
+                {
+                    return element.Element("value").Value;
+                }
+            }
+            return null;
+        }
+
+        [Fact]
+        public void ListedSettingIsCarriedOverAndOthersAreLeftAlone()
+        {
+            var folder = Prepare(string.Format(Settings, @"C:\New", "True"), string.Format(Settings, @"D:\Logs", "False"));
+
+            ProgramRunner.Run(Path.Combine(folder, "UpdateConfigFile.exe"), "HandPunchServiceManager");
+
+            Assert.Equal(@"D:\Logs", Value(folder, "PathErrorLog"));
+            Assert.Equal("True", Value(folder, "FullVersion"));
+            Assert.True(File.Exists(Path.Combine(folder, "HandPunchServiceManager.exe.config.old")));
+        }
+
+        [Fact]
+        public void NothingIsWrittenWhenNothingDiffersAndSlashDDeletesTheOldFile()
+        {
+            var config = string.Format(Settings, @"C:\Logs", "True");
+            var folder = Prepare(config, string.Format(Settings, @"C:\Logs", "False"));
+
+            ProgramRunner.Run(Path.Combine(folder, "UpdateConfigFile.exe"), "HandPunchServiceManager /d");
+
+            Assert.Equal(config, File.ReadAllText(Path.Combine(folder, "HandPunchServiceManager.exe.config")));
+            Assert.False(File.Exists(Path.Combine(folder, "HandPunchServiceManager.exe.config.old")));
+        }
+
+        [Fact]
+        public void NothingHappensWithoutTheOldFile()
+        {
+            var config = string.Format(Settings, @"C:\Logs", "True");
+            var folder = Prepare(config, null);
+
+            var result = ProgramRunner.Run(Path.Combine(folder, "UpdateConfigFile.exe"), "HandPunchServiceManager /d");
+
+            Assert.Equal("", result.Item2);
+            Assert.Equal(config, File.ReadAllText(Path.Combine(folder, "HandPunchServiceManager.exe.config")));
+        }
+    }
+}

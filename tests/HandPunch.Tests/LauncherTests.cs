@@ -1,0 +1,95 @@
+using System;
+using System.ServiceProcess;
+using System.Threading.Tasks;
+using WinserviceLauncher;
+using Xunit;
+
+namespace HandPunch.Tests
+{
+    public class WinserviceLauncherConsoleTests
+    {
+        [Fact]
+        public void StartStopAndRestartReachTheWantedStatus()
+        {
+            var exe = ProgramRunner.Exe("WinserviceLauncherConsole");
+            var name = ProgramRunner.InstallService("Stopped");
+
+            Assert.Equal(1, ProgramRunner.Run(exe, "start " + name).Item1);
+            Assert.Equal("Running", ProgramRunner.ServiceStatus(name));
+            Assert.Equal(1, ProgramRunner.Run(exe, "STOP " + name).Item1);
+            Assert.Equal("Stopped", ProgramRunner.ServiceStatus(name));
+            Assert.Equal(1, ProgramRunner.Run(exe, "restart " + name + " 1").Item1);
+            Assert.Equal("Running", ProgramRunner.ServiceStatus(name));
+        }
+
+        [Fact]
+        public void UnknownActionOrTooFewArgumentsReturnZero()
+        {
+            var exe = ProgramRunner.Exe("WinserviceLauncherConsole");
+
+            Assert.Equal(0, ProgramRunner.Run(exe, "pause " + ProgramRunner.InstallService("Running")).Item1);
+            Assert.Equal(0, ProgramRunner.Run(exe, "start").Item1);
+        }
+
+        [Fact]
+        public void UnknownServicePrintsTheMessageAndReturnsMinusOne()
+        {
+            var result = ProgramRunner.Run(ProgramRunner.Exe("WinserviceLauncherConsole"), "start NoSuchService");
+
+            Assert.Equal(-1, result.Item1);
+            Assert.Contains("NoSuchService", result.Item2);
+        }
+    }
+
+    public class LauncherTests
+    {
+        [Fact]
+        public async Task StartStopAndRestartLeaveTheServiceInTheWantedStatus()
+        {
+            var launcher = new Launcher(ProgramRunner.InstallService("Stopped"));
+
+            await launcher.StartAsync();
+            Assert.Equal(ServiceControllerStatus.Running, launcher.GetStatus());
+            await launcher.StopAsync();
+            Assert.Equal(ServiceControllerStatus.Stopped, launcher.GetStatus());
+            await launcher.RestartAsync();
+            Assert.Equal(ServiceControllerStatus.Running, launcher.GetStatus());
+        }
+
+        [Fact]
+        public async Task MissingServiceIsNotFound()
+        {
+            var error = await Assert.ThrowsAsync<Exception>(() => new Launcher("NoSuchService").StartAsync());
+
+            Assert.Equal("Service \"NoSuchService\" not found!", error.Message);
+        }
+
+        [Fact]
+        public async Task SecondCallWhileTheFirstRunsIsRefused()
+        {
+            var launcher = new Launcher(ProgramRunner.InstallService("Stopped"));
+
+            var first = launcher.StartAsync();
+            var error = await Assert.ThrowsAsync<InvalidOperationException>(() => launcher.StopAsync());
+            await first;
+
+            Assert.Equal("Launcher is Busy!", error.Message);
+        }
+
+        [Fact]
+        public void WithoutAdministratorRightsTheConsoleProgramDoesTheWork()
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT || Environment.UserName != "root")
+            {
+                return;
+            }
+            var name = ProgramRunner.InstallService("Stopped");
+            System.Diagnostics.Process.Start("chmod", "666 \"" + System.IO.Path.Combine(ProgramRunner.ServicesFolder, name) + "\"").WaitForExit();
+
+            var result = ProgramRunner.Run(ProgramRunner.Exe("WinserviceLauncherExample"), "start " + name, "nobody");
+
+            Assert.Equal("Running", result.Item2);
+            Assert.Equal("Running", ProgramRunner.ServiceStatus(name));
+        }
+    }
+}
