@@ -3,7 +3,7 @@ using GalaSoft.MvvmLight.Threading;
 
 namespace HandPunchServiceManager
 {
-    public class App : Application
+    public partial class App : Application
     {
         /// <summary>
         /// DispatcherHelper is initialized here so it can marshal calls to the UI thread once the

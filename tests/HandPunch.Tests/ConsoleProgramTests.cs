@@ -59,28 +59,39 @@ namespace HandPunch.Tests
             return folder;
         }
 
-        private static string Value(string folder, string setting)
+        [Fact]
+        public void ListedSettingsOfTheManagersConfigAreCarriedOverAndOthersAreLeftAlone()
         {
-            var doc = XDocument.Load(Path.Combine(folder, "HandPunchServiceManager.exe.config"));
-            foreach (var element in doc.Descendants("setting"))
+            var config = File.ReadAllText(Path.Combine(ProgramRunner.RepositoryFolder(),
+                "002_HandPunchServiceManager", "src", "App.config"));
+            var old = XDocument.Parse(config);
+            foreach (var element in old.Descendants())
             {
-                if ((string)element.Attribute("name") == setting)
+                var name = (string)element.Attribute("name");
+                if (name == "logDir" || name == "LogFileClient" || name == "*" || name == "PathErrorLog"
+                    || name == "StartStopTimeout" || name == "FullVersion")
                 {
-                    return element.Element("value").Value;
+                    element.SetAttributeValue("old", "1");
                 }
             }
-            return null;
-        }
-
-        [Fact]
-        public void ListedSettingIsCarriedOverAndOthersAreLeftAlone()
-        {
-            var folder = Prepare(string.Format(Settings, @"C:\New", "True"), string.Format(Settings, @"D:\Logs", "False"));
+            var folder = Prepare(config, old.ToString());
 
             ProgramRunner.Run(Path.Combine(folder, "UpdateConfigFile.exe"), "HandPunchServiceManager");
 
-            Assert.Equal(@"D:\Logs", Value(folder, "PathErrorLog"));
-            Assert.Equal("True", Value(folder, "FullVersion"));
+            var updated = XDocument.Load(Path.Combine(folder, "HandPunchServiceManager.exe.config"));
+            foreach (var element in updated.Descendants())
+            {
+                var name = (string)element.Attribute("name");
+                if (name == "logDir" || name == "LogFileClient" || name == "*" || name == "PathErrorLog"
+                    || name == "StartStopTimeout")
+                {
+                    Assert.Equal("1", (string)element.Attribute("old"));
+                }
+                else
+                {
+                    Assert.Null(element.Attribute("old"));
+                }
+            }
             Assert.True(File.Exists(Path.Combine(folder, "HandPunchServiceManager.exe.config.old")));
         }
 

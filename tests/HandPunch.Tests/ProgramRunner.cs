@@ -17,6 +17,16 @@ namespace HandPunch.Tests
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name + ".exe");
         }
 
+        public static string RepositoryFolder()
+        {
+            var folder = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(folder, "HandPunch.sln")))
+            {
+                folder = Path.GetDirectoryName(folder.TrimEnd(Path.DirectorySeparatorChar));
+            }
+            return folder;
+        }
+
         public static string TempFolder()
         {
             var folder = Path.Combine(Path.GetTempPath(), "handpunch-tests", Guid.NewGuid().ToString("N"));

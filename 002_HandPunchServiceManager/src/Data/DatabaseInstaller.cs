@@ -91,7 +91,7 @@ namespace HandPunchServiceManager.Data
                     // Reading the revision also creates the Versions table and its DB row when
                     // missing, so this check can write to the database.
                     int revision = GetRevisionOfDatabaseVersion(connection);
-                    return revision < CURRENT_VERSION ? DatabaseState.OldVersion : DatabaseState.Ok;
+                    return revision < CURRENT_VERSION ? DatabaseState.OldVersion : DatabaseState.CurrentVersion;
                 }
                 catch (Exception)
                 {

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
+using ApplicationId = HandPunchServiceManager.Model.ApplicationId;
 
 namespace HandPunchServiceManager.Design
 {

@@ -8,6 +8,7 @@ namespace HandPunchServiceManager.Messages
     public class MessagesApp
     {
         public static string HandPunchServiceTitle { get; } = "HandPunch Service";
+        public static string AppName { get; } = "HandPunch Service Manager";
 
         public static string YouWantToExit { get; } = "Are you sure you want to exit? All changes will not be applied.";
         public static string SomeErrorOccurredSeeLog { get; } = "Some error occurred. See log.";

@@ -7,6 +7,8 @@ namespace HandPunchServiceManager.Model
 	{
 		Trial,
 		License,
-		LicenseIsCorrupted
+		LicenseIsCorrupted,
+		AllDevicesAreActivated,
+		NotActivated
 	}
 }

@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using HandPunchServiceManager.Compare;
 
 namespace HandPunchServiceManager.Model
 {
@@ -31,7 +30,7 @@ namespace HandPunchServiceManager.Model
         ///     Для договления данных в таблице и их загрузки
         /// </summary>
         private ObservableCollection<AccessLevel> _AccessLevels =
-            new ObservableCollection<AccessLevel>(AccessLevelExtentions.ToListEnum<AccessLevel>(AccessLevel.Enroller));
+            new ObservableCollection<AccessLevel>(AccessLevelExtentions.ToListEnum(AccessLevel.Enroller));
 
         private AccessLevel _AccessLevelOld;
         private AccessLevel _AccessLevel;

@@ -8,6 +8,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using ApplicationId = HandPunchServiceManager.Model.ApplicationId;
 
 namespace HandPunchServiceManager.Services
 {

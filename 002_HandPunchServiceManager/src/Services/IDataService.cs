@@ -3,6 +3,7 @@ using HandPunchServiceManager.ServiceLicenseKey;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using ApplicationId = HandPunchServiceManager.Model.ApplicationId;
 
 namespace HandPunchServiceManager.Services
 {

@@ -11,7 +11,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Data.SqlClient;
 using System.Windows;
-using Telerik.Windows.Controls.Navigation;
 using WinserviceLauncher;
 
 namespace HandPunchServiceManager.ViewModel

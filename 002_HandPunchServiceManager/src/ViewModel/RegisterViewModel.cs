@@ -14,6 +14,7 @@ using GalaSoft.MvvmLight.Messaging;
 using HandPunchServiceManager.Services;
 using HandPunchServiceManager.Messages;
 using HandPunchServiceManager.Model;
+using ApplicationId = HandPunchServiceManager.Model.ApplicationId;
 
 namespace HandPunchServiceManager.ViewModel
 {

@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using HandPunchServiceManager.Common;
 
 namespace HandPunchServiceManager.Views
 {

@@ -1,4 +1,3 @@
-using HandPunchServiceManager.Common;
 using HandPunchServiceManager.ViewModel;
 using System.Windows.Controls;
 using System.Windows.Input;
