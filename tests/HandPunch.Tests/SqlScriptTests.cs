@@ -81,10 +81,8 @@ namespace HandPunch.Tests
         /// </summary>
         private static List<Tuple<string, string>> DataServiceCalls()
         {
-            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "HandPunch.sln")))
-                dir = dir.Parent;
-            string source = File.ReadAllText(Path.Combine(dir.FullName, "002_HandPunchServiceManager", "src", "Services", "DataService.cs"));
+            string source = File.ReadAllText(Path.Combine(ProgramRunner.RepositoryFolder(),
+                "002_HandPunchServiceManager", "src", "Services", "DataService.cs"));
 
             var calls = new List<Tuple<string, string>>();
             foreach (Match match in Regex.Matches(source, "\"(PR_\\w+)\""))

@@ -152,6 +152,35 @@ namespace HandPunchServiceManager.ViewModel
             }
         }
 
+        private RelayCommand<UserBackup> _PrepareToDeleteUserCommand;
+        public RelayCommand<UserBackup> PrepareToDeleteUserCommand
+        {
+            get
+            {
+                return _PrepareToDeleteUserCommand ?? (_PrepareToDeleteUserCommand =
+                    new RelayCommand<UserBackup>(async (user) =>
+                    {
+                        // A pending user has its delete cancelled; any other is marked for delete.
+                        bool isPerform = !user.IsPending();
+                        var messageEx = isPerform ? MessagesApp.ErrorOccurredDeletedUsers : MessagesApp.ErrorOccurredCancelDeleteUsers;
+                        try
+                        {
+                            MessengerBusy.SetBusy(true);
+                            await _DataService.PrepareToDeleteUser(user, isPerform);
+                        }
+                        catch (Exception)
+                        {
+                            _Logger.Error(messageEx);
+                            _DialogService.ShowError(MessagesApp.HandPunchServiceTitle, messageEx);
+                        }
+                        finally
+                        {
+                            MessengerBusy.SetBusy(false);
+                        }
+                    }));
+            }
+        }
+
         /// <summary>
         /// Returns ticked rows that also pass the grid filter; shows a warning and returns an empty
         /// sequence when none remain. Null checks on the Where result never hold.

@@ -1,9 +1,8 @@
-using System.ComponentModel;
 using System.Windows;
-using GalaSoft.MvvmLight.Messaging;
 using HandPunchServiceManager.Messages;
 using HandPunchServiceManager.Model;
 using HandPunchServiceManager.ViewModel;
+using HandPunchServiceManager.Views.Assistant;
 
 namespace HandPunchServiceManager.Views
 {
@@ -12,39 +11,12 @@ namespace HandPunchServiceManager.Views
     /// </summary>
     public partial class RestoreFromBackupModalWindow : Window
     {
-        /// <summary>
-        /// Set once the view model has answered (or Cancel runs from the title bar), so the answer
-        /// closes the window only once and closing does not cancel a second time.
-        /// </summary>
-        private bool _IsAnswered;
-
         public RestoreFromBackupModalWindow()
         {
             InitializeComponent();
             // Sent with the restored user, or with null on Cancel.
-            Messenger.Default.Register<DeviceUserCurrent>(this, MessagesToken.SendDeviceUserFromBackupToUsers, r => CloseOnAnswer());
-            Closed += (s, e) => Messenger.Default.Unregister(this);
-        }
-
-        private void CloseOnAnswer()
-        {
-            if (_IsAnswered)
-            {
-                return;
-            }
-            _IsAnswered = true;
-            Close();
-        }
-
-        private void Window_Closing(object sender, CancelEventArgs e)
-        {
-            // Closed from the title bar: the view model is told as by its Cancel button.
-            if (_IsAnswered)
-            {
-                return;
-            }
-            _IsAnswered = true;
-            ((RestoreFromBackupModalWindowViewModel)DataContext).CancelCommand.Execute(null);
+            ModalWindowAssistant.CloseOnReply<DeviceUserCurrent>(this, MessagesToken.SendDeviceUserFromBackupToUsers,
+                () => ((RestoreFromBackupModalWindowViewModel)DataContext).CancelCommand);
         }
     }
 }
