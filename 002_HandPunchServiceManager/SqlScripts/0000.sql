@@ -84,7 +84,9 @@ GO
 CREATE VIEW V_UserBackups AS
 SELECT b.DeviceID, d.DeviceName, d.IsMaster, d.LocationID, b.UserID, b.UserName, b.Privilege, b.HandTemplate,
     b.Threshold, b.TimeZone, b.DownloadDate AS BackupOn,
-    CASE b.SyncOperationID WHEN 1 THEN 'Added' WHEN 2 THEN 'Updated' WHEN 3 THEN 'Deleted' WHEN 4 THEN 'Error' ELSE '' END AS SyncStatus
+    CASE b.SyncOperationID WHEN 1 THEN 'Added' WHEN 2 THEN 'Updated' WHEN 3 THEN 'Deleted' WHEN 4 THEN 'Error' ELSE '' END AS SyncStatus,
+    CASE WHEN EXISTS (SELECT * FROM DeviceUsers u WHERE u.DeviceID = b.DeviceID AND u.UserID = b.UserID
+        AND u.ActionID = 3 AND u.Status = 1) THEN 'Pending' ELSE '' END AS Status
 FROM UserBackups b JOIN DeviceList d ON d.DeviceID = b.DeviceID
 GO
 CREATE PROCEDURE PR_GetLocations AS

@@ -739,6 +739,7 @@ namespace HandPunchServiceManager.Services
                 TimeZone = reader["TimeZone"].AsByte(),
                 BackupOn = reader["BackupOn"].AsDateTime(),
                 SyncStatus = reader["SyncStatus"].AsString(),
+                Status = reader["Status"].AsString(),
             };
         }
 
