@@ -1,6 +1,5 @@
 using System;
-using System.Data;
-using System.Data.SqlClient;
+using HandPunchServiceManager.Data;
 
 namespace HandPunchServiceManager.Protector
 {
@@ -24,16 +23,7 @@ namespace HandPunchServiceManager.Protector
         /// </summary>
         public void SetRequest()
         {
-            using (var connection = new SqlConnection(_ConnectionString))
-            using (var command = new SqlCommand())
-            {
-                command.Connection = connection;
-                command.CommandText = "PR_SetRequest";
-                command.CommandType = CommandType.StoredProcedure;
-                command.Parameters.AddWithValue("@Request", _Crypto.EncryptString(DateTime.Now.ToString("o")));
-                connection.Open();
-                command.ExecuteNonQuery();
-            }
+            new Db(_ConnectionString).Update("PR_SetRequest", "@Request", _Crypto.EncryptString(DateTime.Now.ToString("o")));
         }
     }
 }
