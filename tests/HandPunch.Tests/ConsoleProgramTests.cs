@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Xml.Linq;
 using Xunit;
 
@@ -64,12 +65,13 @@ namespace HandPunch.Tests
         {
             var config = File.ReadAllText(Path.Combine(ProgramRunner.RepositoryFolder(),
                 "002_HandPunchServiceManager", "src", "App.config"));
+            // The settings UpdateConfigFile carries over for the manager; FullVersion is not one.
+            var listed = new[] { "PathErrorLog", "StartStopTimeout", "logDir", "LogFileClient", "*" };
             var old = XDocument.Parse(config);
             foreach (var element in old.Descendants())
             {
                 var name = (string)element.Attribute("name");
-                if (name == "logDir" || name == "LogFileClient" || name == "*" || name == "PathErrorLog"
-                    || name == "StartStopTimeout" || name == "FullVersion")
+                if (listed.Contains(name) || name == "FullVersion")
                 {
                     element.SetAttributeValue("old", "1");
                 }
@@ -81,9 +83,7 @@ namespace HandPunch.Tests
             var updated = XDocument.Load(Path.Combine(folder, "HandPunchServiceManager.exe.config"));
             foreach (var element in updated.Descendants())
             {
-                var name = (string)element.Attribute("name");
-                if (name == "logDir" || name == "LogFileClient" || name == "*" || name == "PathErrorLog"
-                    || name == "StartStopTimeout")
+                if (listed.Contains((string)element.Attribute("name")))
                 {
                     Assert.Equal("1", (string)element.Attribute("old"));
                 }
