@@ -360,7 +360,7 @@ UPDATE DeviceUsers SET ActionID = 4, Status = 1, ActionTime = GETDATE(), Complet
 WHERE DeviceID = @DeviceID AND UserID = @UserID
 GO
 CREATE PROCEDURE PR_CancelHandRegistration @DeviceID int, @UserID int AS
-UPDATE DeviceUsers SET Status = 0, CompletionTime = GETDATE()
+UPDATE DeviceUsers SET Status = 2, CompletionTime = GETDATE()
 WHERE DeviceID = @DeviceID AND UserID = @UserID AND ActionID = 4 AND Status = 1
 GO
 -- Actions that ended in error are queued again.

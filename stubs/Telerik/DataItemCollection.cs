@@ -13,11 +13,6 @@ namespace Telerik.Windows.Data
             _Items = items;
         }
 
-        public int Count
-        {
-            get { return _Items.Count; }
-        }
-
         public IEnumerator GetEnumerator()
         {
             return ((IEnumerable)_Items).GetEnumerator();

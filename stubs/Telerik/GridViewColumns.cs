@@ -1,5 +1,5 @@
 // Stand-in for Telerik UI for WPF: the columns of a RadGridView. A cell shows the column's
-// CellTemplate (CellEditTemplate while edited) inside a GridViewCell; GridViewDataColumn shows
+// CellTemplate inside a GridViewCell; GridViewDataColumn shows
 // its DataMemberBinding as text when it has no template, and its header holds a box that filters
 // the rows by that text.
 using System;
@@ -19,19 +19,10 @@ namespace Telerik.Windows.Controls
         public static readonly DependencyProperty CellTemplateProperty = DependencyProperty.Register(
             "CellTemplate", typeof(DataTemplate), typeof(GridViewColumn));
 
-        public static readonly DependencyProperty CellEditTemplateProperty = DependencyProperty.Register(
-            "CellEditTemplate", typeof(DataTemplate), typeof(GridViewColumn));
-
         public DataTemplate CellTemplate
         {
             get { return (DataTemplate)GetValue(CellTemplateProperty); }
             set { SetValue(CellTemplateProperty, value); }
-        }
-
-        public DataTemplate CellEditTemplate
-        {
-            get { return (DataTemplate)GetValue(CellEditTemplateProperty); }
-            set { SetValue(CellEditTemplateProperty, value); }
         }
 
         /// <summary>Removes this column's filters from its grid.</summary>
@@ -53,9 +44,10 @@ namespace Telerik.Windows.Controls
             return CreateCell(CellTemplate);
         }
 
+        /// <summary>The grids are read-only, so a cell being edited shows what it shows otherwise.</summary>
         protected override FrameworkElement GenerateEditingElement(DataGridCell cell, object dataItem)
         {
-            return CreateCell(CellEditTemplate ?? CellTemplate);
+            return GenerateElement(cell, dataItem);
         }
 
         protected static GridViewCell CreateCell(DataTemplate template)
@@ -111,17 +103,6 @@ namespace Telerik.Windows.Controls
             return new GridViewCell { Content = text };
         }
 
-        protected override FrameworkElement GenerateEditingElement(DataGridCell cell, object dataItem)
-        {
-            if (CellEditTemplate != null || CellTemplate != null || DataMemberBinding == null)
-            {
-                return base.GenerateEditingElement(cell, dataItem);
-            }
-            var text = new TextBox();
-            text.SetBinding(TextBox.TextProperty, DataMemberBinding);
-            return new GridViewCell { Content = text };
-        }
-
         public override void ClearFilters()
         {
             FilterText = null;
@@ -135,8 +116,6 @@ namespace Telerik.Windows.Controls
             {
                 return;
             }
-            // A filter can't change while a row is being edited.
-            grid.CommitEdit(DataGridEditingUnit.Row, true);
             grid.FilterDescriptors.SuspendNotifications();
             base.ClearFilters();
             var text = FilterText;
@@ -197,11 +176,6 @@ namespace Telerik.Windows.Controls
                 Converter = new VisibleToCheckedConverter()
             });
             return new GridViewCell { Content = toggle };
-        }
-
-        protected override FrameworkElement GenerateEditingElement(DataGridCell cell, object dataItem)
-        {
-            return GenerateElement(cell, dataItem);
         }
 
         private sealed class VisibleToCheckedConverter : IValueConverter

@@ -60,7 +60,7 @@ namespace Telerik.Windows.Controls
         protected override void OnRowDetailsVisibilityChanged(DataGridRowDetailsEventArgs e)
         {
             base.OnRowDetailsVisibilityChanged(e);
-            RowDetailsVisibilityChanged?.Invoke(this, new GridViewRowDetailsEventArgs(e.Row as GridViewRow, e.DetailsElement));
+            RowDetailsVisibilityChanged?.Invoke(this, new GridViewRowDetailsEventArgs(e.Row as GridViewRow));
         }
 
         private void FilterDescriptors_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
@@ -72,14 +72,11 @@ namespace Telerik.Windows.Controls
 
     public class GridViewRowDetailsEventArgs : EventArgs
     {
-        public GridViewRowDetailsEventArgs(GridViewRow row, FrameworkElement detailsElement)
+        public GridViewRowDetailsEventArgs(GridViewRow row)
         {
             Row = row;
-            DetailsElement = detailsElement;
         }
 
         public GridViewRow Row { get; private set; }
-
-        public FrameworkElement DetailsElement { get; private set; }
     }
 }

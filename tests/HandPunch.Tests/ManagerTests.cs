@@ -21,6 +21,7 @@ namespace HandPunch.Tests
 
             Assert.NotEqual("2024-03-01 14:30| 25", encrypted);
             Assert.Equal("2024-03-01 14:30| 25", new Crypto().DecryptString(encrypted));
+            Assert.Equal("", new Crypto().DecryptString(new Crypto().EncryptString(null)));
         }
 
         [Fact]

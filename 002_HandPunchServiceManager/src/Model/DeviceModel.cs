@@ -1069,6 +1069,7 @@ namespace HandPunchServiceManager.Model
                 TimeZoneId = TimeZoneId,
                 IsMaster = IsMaster,
                 SyncStatus = SyncStatus,
+                UserID = UserID,
                 UserName = UserName,
                 Threshold = Threshold,
                 TimeZone = TimeZone,

@@ -27,12 +27,15 @@ namespace HandPunchServiceManager.Protector
             }
         }
 
+        /// <summary>
+        /// A null text (no access token yet) is encrypted as empty text.
+        /// </summary>
         public string EncryptString(string text)
         {
             using (var aes = Aes.Create())
             using (var encryptor = aes.CreateEncryptor(_Key, _IV))
             {
-                byte[] plain = Encoding.UTF8.GetBytes(text);
+                byte[] plain = Encoding.UTF8.GetBytes(text ?? string.Empty);
                 return Convert.ToBase64String(encryptor.TransformFinalBlock(plain, 0, plain.Length));
             }
         }

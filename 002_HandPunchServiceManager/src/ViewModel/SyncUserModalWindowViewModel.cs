@@ -66,7 +66,7 @@ namespace HandPunchServiceManager.ViewModel
                         // Starts as the generic failure text so a non-SQL exception still has a
                         // message to show and log.
                         string messageEx = MessagesApp.UnableSynchronizeUser;
-                        SyncUserResponse response = new SyncUserResponse();
+                        SyncUserResponse response = new SyncUserResponse { DeviceUser = _DeviceUser };
                         try
                         {
                             MessengerBusy.SetBusy(true);
