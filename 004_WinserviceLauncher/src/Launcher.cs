@@ -163,7 +163,7 @@ namespace WinserviceLauncher
         {
             var fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WinserviceLauncherConsole.exe");
 
-            var p = new Process()
+            using var p = new Process()
             {
                 StartInfo =
                 {
@@ -225,6 +225,7 @@ namespace WinserviceLauncher
             if (IsNotValid(ServiceControllerStatus.Stopped))
             {
                 Start(timeoutSeconds);
+                return;
             }
 
             if (IsInAdminRole())

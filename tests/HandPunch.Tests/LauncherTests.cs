@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.ServiceProcess;
 using System.Threading.Tasks;
 using WinserviceLauncher;
@@ -54,6 +55,32 @@ namespace HandPunch.Tests
             Assert.Equal(ServiceControllerStatus.Stopped, launcher.GetStatus());
             await launcher.RestartAsync();
             Assert.Equal(ServiceControllerStatus.Running, launcher.GetStatus());
+        }
+
+        [Fact]
+        public async Task RestartOfAStoppedServiceStartsItWithoutStoppingItAgain()
+        {
+            var name = ProgramRunner.InstallService("Stopped");
+            var path = Path.Combine(ProgramRunner.ServicesFolder, name);
+            var seen = "";
+
+            var restart = new Launcher(name).RestartAsync();
+            while (!restart.IsCompleted)
+            {
+                // Read as the launcher writes, sharing the file so that its writes never fail.
+                using (var reader = new StreamReader(new FileStream(path, FileMode.Open,
+                    FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
+                {
+                    var status = reader.ReadToEnd().Trim();
+                    if (status.Length > 0 && !seen.EndsWith(status))
+                        seen += status;
+                }
+                await Task.Delay(50);
+            }
+            await restart;
+
+            Assert.DoesNotContain("RunningStopped", seen);
+            Assert.EndsWith("Running", seen);
         }
 
         [Fact]

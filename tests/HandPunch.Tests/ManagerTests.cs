@@ -1,13 +1,22 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.ServiceProcess;
 using System.Text;
+using System.Threading.Tasks;
+using GalaSoft.MvvmLight.Messaging;
 using HandPunchServiceManager.CSV;
 using HandPunchServiceManager.Data;
+using HandPunchServiceManager.Messages;
 using HandPunchServiceManager.Model;
 using HandPunchServiceManager.Properties;
 using HandPunchServiceManager.Protector;
 using HandPunchServiceManager.Services;
+using HandPunchServiceManager.ViewModel;
+using Moq;
+using NLog;
+using WinserviceLauncher;
 using Xunit;
 
 namespace HandPunch.Tests
@@ -96,6 +105,16 @@ namespace HandPunch.Tests
     public class ManagerDataServiceTests
     {
         [Fact]
+        public void GuidColumnsThatDoNotParseGiveTheDefault()
+        {
+            var guid = Guid.NewGuid();
+
+            Assert.Equal(guid, guid.ToString().AsGuid());
+            Assert.Equal(Guid.Empty, "".AsGuid());
+            Assert.Equal(guid, "not a guid".AsGuid(guid));
+        }
+
+        [Fact]
         public void ErrorLogsAreListedCurrentFirstAndRead()
         {
             string folder = ProgramRunner.TempFolder();
@@ -128,6 +147,93 @@ namespace HandPunch.Tests
             {
                 File.Delete(path);
             }
+        }
+    }
+
+    /// <summary>
+    /// The screens' view models, run with a mocked data service; the messenger is shared, so they
+    /// run one after another in this class.
+    /// </summary>
+    public class ManagerViewModelTests
+    {
+        private readonly Mock<IDataService> _Data = new Mock<IDataService>();
+        private readonly Mock<IDialogService> _Dialog = new Mock<IDialogService>();
+        private readonly Mock<ILauncher> _Launcher = new Mock<ILauncher>();
+
+        private SettingsViewModel Settings()
+        {
+            _Data.Setup(d => d.GetTotalSettingsAsync()).ReturnsAsync(new SettingsTab
+            {
+                DownloadInterval = TimeSpan.FromHours(1),
+                SynchronizeTime = TimeSpan.FromHours(2),
+                BackupTime = TimeSpan.FromHours(3),
+                TotalBackups = 2
+            });
+            return new SettingsViewModel(_Data.Object, _Dialog.Object, null, new Mock<ILogger>().Object, _Launcher.Object);
+        }
+
+        [Fact]
+        public void SettingsThatFailToLoadLeaveTheScreenUnchanged()
+        {
+            _Data.Setup(d => d.GetTotalSettingsAsync()).Returns(Task.FromException<SettingsTab>(new Exception("down")));
+
+            var settings = new SettingsViewModel(_Data.Object, _Dialog.Object, null, new Mock<ILogger>().Object, _Launcher.Object);
+
+            Assert.False(settings.CancelCommand.CanExecute(null));
+        }
+
+        [Fact]
+        public void SettingsThatFailToSaveCanStillBeCancelled()
+        {
+            var settings = Settings();
+            _Data.Setup(d => d.UpdateSettingsDownloadIntervalAsync(It.IsAny<TimeSpan>())).Returns(Task.FromException(new Exception("down")));
+            _Launcher.Setup(l => l.GetStatus()).Returns(ServiceControllerStatus.Stopped);
+
+            settings.DownloadInterval = TimeSpan.FromHours(4);
+            settings.SaveCommand.Execute(null);
+            settings.CancelCommand.Execute(null);
+
+            Assert.Equal(TimeSpan.FromHours(1), settings.DownloadInterval);
+        }
+
+        [Fact]
+        public void SettingsWithAnEmptyFieldAreNotSavedAndNoRestartIsOffered()
+        {
+            var settings = Settings();
+            _Launcher.Setup(l => l.GetStatus()).Returns(ServiceControllerStatus.Running);
+
+            settings.DownloadInterval = null;
+            settings.SaveCommand.Execute(null);
+
+            _Dialog.Verify(d => d.ShowWarning(It.IsAny<string>(), MessagesApp.FillOutAllFieldsCorrectly));
+            _Dialog.Verify(d => d.ShowConfirmation(It.IsAny<string>(), It.IsAny<string>()), Times.Never);
+            _Data.Verify(d => d.UpdateSettingsDownloadIntervalAsync(It.IsAny<TimeSpan>()), Times.Never);
+        }
+
+        [Fact]
+        public void SitesSentToTheOtherTabsAreCopies()
+        {
+            _Data.Setup(d => d.GetLocationsAsync()).ReturnsAsync(new List<Location> { new Location { LocationID = 1, LocationName = "Depot" } });
+            var sent = new List<Location>();
+            var recipient = new object();
+            Messenger.Default.Register<IEnumerable<Location>>(recipient, MessagesToken.SendLocationsToTabControl, l => sent.AddRange(l));
+
+            var locations = new LocationsViewModel(_Data.Object, _Dialog.Object, new Mock<ILogger>().Object);
+            Messenger.Default.Unregister(recipient);
+
+            Assert.Equal("Depot", sent.Single().LocationName);
+            Assert.NotSame(locations.Locations.Single(), sent.Single());
+        }
+
+        [Fact]
+        public void SiteAddedAfterAFailedLoadIsListed()
+        {
+            _Data.Setup(d => d.GetLocationsAsync()).Returns(Task.FromException<List<Location>>(new Exception("down")));
+            var locations = new LocationsViewModel(_Data.Object, _Dialog.Object, new Mock<ILogger>().Object);
+
+            Messenger.Default.Send(new Location { LocationID = 5, LocationName = "Yard" }, MessagesToken.AddLocation);
+
+            Assert.Equal("Yard", locations.Locations.Single().LocationName);
         }
     }
 }

@@ -296,7 +296,7 @@ namespace HandPunchServiceManager.Data
         private void RunConsole(string path, string connectionString)
         {
             string consoleAppPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ConnectionStringSaver.exe");
-            var process = new Process();
+            using var process = new Process();
             process.StartInfo.FileName = consoleAppPath;
             process.StartInfo.Arguments = string.Format("{0} {1}", QuoteArgument(path), QuoteArgument(connectionString));
             process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;

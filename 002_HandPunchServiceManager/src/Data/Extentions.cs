@@ -126,7 +126,11 @@ namespace HandPunchServiceManager.Data
                 return defaultGuid;
 
             // convert the string value to a Guid and return it
-            return new Guid(item.ToString().Trim());
+            Guid result;
+            if (!Guid.TryParse(item.ToString().Trim(), out result))
+                return defaultGuid;
+
+            return result;
         }
         /// <summary>
         /// Converts the specified item to a <see cref="String"/>

@@ -491,13 +491,13 @@ namespace HandPunchServiceManager.Model
         {
             get
             {
-                // Only HandExists and Initialize pick an image. Any other state keeps whatever
-                // path was last chosen, and that is null if neither has occurred yet.
+                // Only HandExists, HandNotExist and Initialize pick an image. Any other state keeps
+                // whatever path was last chosen, and that is null if none has occurred yet.
                 if (HandTemplateState == HandTemplateState.HandExists )
                 {
                     _ImagePathBtnHandTemplate = "/Images/circle-green.png";
                 }
-                else if (HandTemplateState == HandTemplateState.Initialize)
+                else if (HandTemplateState == HandTemplateState.Initialize || HandTemplateState == HandTemplateState.HandNotExist)
                 {
                     _ImagePathBtnHandTemplate = "/Images/circle-red.png";
                 }

@@ -704,6 +704,7 @@ namespace HandPunchServiceManager.Model
                        AccessLevel = AccessLevel,
                        UserStatus = UserStatus,
                        Threshold = Threshold,
+                       TimeZone = TimeZone,
                        HandTemplateState = HandTemplateState,
                        HandTemplate = HandTemplate,
                        Devices = new ObservableCollection<DeviceModel>(Devices.Select(d => d.Clone()).ToList())
@@ -770,8 +771,8 @@ namespace HandPunchServiceManager.Model
 
         public bool IsChangesItem()
         {
-            // With no devices, result stays true, so only the user's own fields decide.
-            var result = true;
+            // With no devices, result stays false, so only the user's own fields decide.
+            var result = false;
             var result2 = UserName == _UserNameOld &&
                       Threshold == _ThresholdOld &&
                       AccessLevel == _AccessLevelOld &&
@@ -782,9 +783,8 @@ namespace HandPunchServiceManager.Model
                 if (result)
                     break;
             }
-            // True only when the user's own fields changed and the last device checked reported a
-            // change.
-            return !result2 & result;
+            // True when the user's own fields changed or a device reported a change.
+            return !result2 || result;
         }
 
         public void SetUserStatus_ActionStateToDevices(DeviceUserStatus status, ActionState actionState)
@@ -832,10 +832,8 @@ namespace HandPunchServiceManager.Model
         {
             foreach (DeviceModel device in Devices)
             {
-                // The expression names only the member, so each device's properties are raised on
-                // this object, not on the device.
-                RaisePropertyChanged(() => device.ImagePathBtnHandTemplate);
-                RaisePropertyChanged(() => device.VisibilityBtnHandTemplate);
+                device.RaisePropertyChanged(() => device.ImagePathBtnHandTemplate);
+                device.RaisePropertyChanged(() => device.VisibilityBtnHandTemplate);
             }
         }
 

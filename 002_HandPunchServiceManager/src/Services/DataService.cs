@@ -525,9 +525,8 @@ namespace HandPunchServiceManager.Services
         private void UpdateSettingsDownloadInterval(TimeSpan downloadInterval)
         {
             Db db = new Db(_ConnectionString);
-            // Days are dropped: only Hours and Minutes are written, so an interval of 1 day 2 h is
-            // stored as 120.
-            int minutes = downloadInterval.Hours * 60 + downloadInterval.Minutes;
+            // Whole minutes are written, so an interval of 1 day 2 h is stored as 1560.
+            int minutes = (int)downloadInterval.TotalMinutes;
             db.Update("PR_UpdateSettings", new object[]
             {
                 "@VariableName", "DownloadLogsInterval",
@@ -1436,7 +1435,7 @@ namespace HandPunchServiceManager.Services
                         }
                     }
                 }
-                deviceUser.HandTemplateState = HandTemplateState.HandExists;
+                deviceUser.SetHandTemplateState();
                 deviceUser.SetStatus_ActionAfterPerformingAction();
 
                 return deviceUser;

@@ -184,8 +184,9 @@ namespace HandPunchServiceManager.ViewModel
                     {
                         if (_DialogService.ShowConfirmation(MessagesApp.HandPunchServiceTitle, messageEx))
                         {
-                            // Retries once with overwrite enabled.
+                            // Retries once with overwrite enabled; the retry sends the response.
                             await CopyDeviceUserAsync(deviceUser, selectedLocationTo, 1);
+                            response = null;
                             return;
                         }
                         else
@@ -221,11 +222,12 @@ namespace HandPunchServiceManager.ViewModel
             }
             finally
             {
-                // Runs on every path, including after the cancel and retry returns, so the window
-                // always gets a response and busy is cleared.
+                // Runs on every path, including after the cancel and retry returns, so busy is
+                // cleared and the window always gets one response: the retry's own after a retry.
                 MessengerBusy.SetBusy(false);
                 Messenger.Default.Send(false, MessagesToken.IsAddOrEditItemToExit);
-                Messenger.Default.Send(response, MessagesToken.ResponseCopyTo);
+                if (response != null)
+                    Messenger.Default.Send(response, MessagesToken.ResponseCopyTo);
             }
         }
         #endregion

@@ -43,10 +43,9 @@ namespace HandPunchServiceManager.ViewModel
                         ?? (_RestoreLocationCommand = new RelayCommand(
                         async () =>
                         {
-                            // This query is lazy, and RestoreLocations enumerates it several
-                            // times. Each pass re-reads the Select flags on the live collection
-                            // until RestoreLocations takes its own copy with ToList.
-                            IEnumerable<Location> selectedLocations = Locations.Where(l => l.Select == true);
+                            // The selection is copied with ToList first, so RestoreLocations
+                            // restores, removes and sends the same locations.
+                            IEnumerable<Location> selectedLocations = Locations.Where(l => l.Select == true).ToList();
                             await RestoreLocations(selectedLocations);
                         },
                         () =>
@@ -196,6 +195,7 @@ namespace HandPunchServiceManager.ViewModel
                             // Restore re-check whether anything is selected.
                             DeleteLocationCommand.RaiseCanExecuteChanged();
                             RestoreLocationCommand.RaiseCanExecuteChanged();
+                            UnSelectAllLocationsCommand.RaiseCanExecuteChanged();
                         },
                         () =>
                         {
@@ -376,9 +376,8 @@ namespace HandPunchServiceManager.ViewModel
                 if (_DialogService.ShowConfirmation(MessagesApp.HandPunchServiceTitle, message))
                 {
                     await _DataService.RestoreLocationsAsync(selectedLocations);
-                    // The items are materialised before removal so the lazy selection is not
-                    // re-evaluated while Locations changes. The same snapshot is then cloned and
-                    // sent on.
+                    // The items are copied before removal; the same copy is then cloned and sent
+                    // on.
                     var deletedLocations = selectedLocations.ToList();
 
                     foreach (Location location in deletedLocations)

@@ -51,9 +51,9 @@ namespace HandPunchServiceManager.ViewModel
 
                     if (bResult)
                     {
-                        // GetNextDeviceId returns 0 after showing its own error, and the add still
-                        // goes ahead with that ID.
+                        // GetNextDeviceId returns 0 after showing its own error, and the add stops.
                         var id = await GetNextDeviceId();
+                        if (id == 0) return;
 
                         Messenger.Default.Send(ViewModelNames.DeviceManagement, MessagesToken.Tabs);   // Open Tab
 
@@ -483,7 +483,7 @@ namespace HandPunchServiceManager.ViewModel
                     // master is demoted first.
                     if (dm.IsMaster && Devices.Count > 0)
                     {
-                        Devices.FirstOrDefault(d => d.IsMaster).IsMaster = false;
+                        foreach (var master in Devices.Where(d => d.IsMaster)) master.IsMaster = false;
                     }
                     Devices.Add(dm);
                     // Fire-and-forget: the user download for the new device starts without being
@@ -502,7 +502,7 @@ namespace HandPunchServiceManager.ViewModel
                     {
                         // An update that makes this device the master demotes the current master
                         // first; this can be the same device, which is then replaced anyway.
-                        Devices.FirstOrDefault(d => d.IsMaster).IsMaster = false;
+                        foreach (var master in Devices.Where(d => d.IsMaster)) master.IsMaster = false;
                     }
 
                     var foundDevice = Devices.First(d => d.ID == dm.ID);

@@ -105,6 +105,7 @@ namespace HandPunchServiceManager.ViewModel
                             // Runs even when the confirmation was declined, so the checkboxes are
                             // always cleared afterwards.
                             UnselectedLocations();
+                            RaiseCommandCanExecute();
                         },
                     () => { return (Locations != null && Locations.Count > 0 && Locations.Any(l => l.Select == true)); },
                     false
@@ -335,6 +336,7 @@ namespace HandPunchServiceManager.ViewModel
             // Listen for the messenger that add added new Location
             Messenger.Default.Register<Location>(this, MessagesToken.AddLocation, l =>
             {
+                if (Locations == null) Locations = new ObservableCollection<Location>();
                 Locations.Add(l);
                 Messenger.Default.Send(LocationsModelExtension.CloneLocations(Locations), MessagesToken.SendLocationsToTabControl);
                 Messenger.Default.Send(true, MessagesToken.IsLocationsChangedToTabControl);
@@ -362,6 +364,7 @@ namespace HandPunchServiceManager.ViewModel
                 locations =>
                 {
                     // Restored sites are appended to the end and are not re-sorted.
+                    if (Locations == null) Locations = new ObservableCollection<Location>();
                     foreach (Location l in locations)
                     {
                         Locations.Add(l);
@@ -385,7 +388,7 @@ namespace HandPunchServiceManager.ViewModel
                 // values.
                 Locations = new ObservableCollection<Location>(_Locations);
                 // Send location to tabControl
-                Messenger.Default.Send(_Locations, MessagesToken.SendLocationsToTabControl);
+                Messenger.Default.Send(LocationsModelExtension.CloneLocations(_Locations), MessagesToken.SendLocationsToTabControl);
             }
             // Exception SQL
             catch (SqlException ex)

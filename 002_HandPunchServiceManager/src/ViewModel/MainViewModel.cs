@@ -720,9 +720,7 @@ namespace HandPunchServiceManager.ViewModel
 
                 _DialogService.ShowError(MessagesApp.HandPunchServiceTitle, message);
                 _Logger.Error(message);
-                // Here the installer view is not assigned to CurrentViewModel, so the screen
-                // already shown stays in place.
-                _NavigationService.ShowDbInstaller();
+                CurrentViewModel = _NavigationService.ShowDbInstaller();
             }
             // Outside a finally block, but the catch above handles every exception, so the
             // matching SetBusy(false) still runs.

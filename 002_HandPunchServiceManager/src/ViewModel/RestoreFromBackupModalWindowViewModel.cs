@@ -87,7 +87,7 @@ namespace HandPunchServiceManager.ViewModel
                         Messenger.Default.Send<bool>(true, MessagesToken.TabsEnable);
 
                         Messenger.Default.Send<bool>(false, MessagesToken.IsAddOrEditItemToExit);
-                    }, () => SelectedBackupDate != null && SelectedDevice != null)
+                    }, () => SelectedBackupDate > DateTime.MinValue && SelectedDevice != null)
                     );
             }
         }

@@ -49,6 +49,8 @@ namespace HandPunchServiceManager.ViewModel
 
         private RelayCommand _CheckedSynchronizeUsersCommand;
 
+        private bool _IsSaveFailed;
+
         private bool _IsDownloadLogsInitialize;
         private bool _IsDownloadLogs;
 
@@ -113,10 +115,10 @@ namespace HandPunchServiceManager.ViewModel
         private bool _IsBackupSunday;
 
         /// <summary>
-        /// Before LoadData runs, the snapshot assumes one retained backup. LoadData replaces it on
-        /// success, but it stays at 1 if loading fails.
+        /// Before LoadData runs, the snapshot holds no total, as TotalBackups does. LoadData
+        /// replaces it on success, but it stays empty if loading fails.
         /// </summary>
-        private int? _TotalBackupsInitial = 1;
+        private int? _TotalBackupsInitial;
         private int? _TotalBackups;
 
         private bool _IsCheckedDuringBackupInitialize;
@@ -153,7 +155,7 @@ namespace HandPunchServiceManager.ViewModel
             {
                 // The steps run in a fixed order. Each Save* method catches and reports its own
                 // exceptions without rethrowing, so a failure in one step never stops the later
-                // steps. The sequence always reaches CopyInitializeValues.
+                // steps; it marks the save as failed, and the snapshot is then kept.
                 return _SaveCommand ?? (_SaveCommand = new RelayCommand( async () =>
                 {
                     try
@@ -161,6 +163,7 @@ namespace HandPunchServiceManager.ViewModel
                         MessengerBusy.SetBusy(true);
                         if (CanBeSaved())
                         {
+                            _IsSaveFailed = false;
                             await SaveSynchronizationTime();
 
                             await SaveDownloadInterval();
@@ -174,7 +177,8 @@ namespace HandPunchServiceManager.ViewModel
                             // Taking the snapshot makes the current values the new baseline. After
                             // this the screen reads as not dirty, and Cancel reverts only to these
                             // values.
-                            CopyInitializeValues();
+                            if (!_IsSaveFailed)
+                                CopyInitializeValues();
 
                         }
                         else
@@ -188,11 +192,11 @@ namespace HandPunchServiceManager.ViewModel
                         MessengerBusy.SetBusy(false);
                     }
                     // This runs after the busy indicator is cleared, so the confirmation dialog is
-                    // not covered by it. A restart is offered only if the service is currently
-                    // running. A stopped service is left alone.
+                    // not covered by it. A restart is offered only if the settings could be saved
+                    // and the service is currently running. A stopped service is left alone.
                     try
                     {
-                        if (IsCanReStartService())
+                        if (CanBeSaved() && IsCanReStartService())
                             if (_DialogService.ShowConfirmation(MessagesApp.HandPunchServiceTitle, MessagesApp.ServiceMustBeRestarted))
                                 await _Launcher.RestartAsync(5);
                     }
@@ -284,11 +288,13 @@ namespace HandPunchServiceManager.ViewModel
                     messageEx = $"Sourse SqlException{Environment.NewLine} {messageEx}";
                 _DialogService.ShowError(MessagesApp.HandPunchServiceTitle, messageEx);
                 _Logger.Error(messageEx);
+                _IsSaveFailed = true;
             }
             catch (Exception)
             {
                 _DialogService.ShowError(MessagesApp.HandPunchServiceTitle, messageEx);
                 _Logger.Error(messageEx);
+                _IsSaveFailed = true;
             }
         }
 
@@ -313,11 +319,13 @@ namespace HandPunchServiceManager.ViewModel
                     messageEx = $"Sourse SqlException{Environment.NewLine} {messageEx}";
                 _DialogService.ShowError(MessagesApp.HandPunchServiceTitle, messageEx);
                 _Logger.Error(messageEx);
+                _IsSaveFailed = true;
             }
             catch (Exception)
             {
                 _DialogService.ShowError(MessagesApp.HandPunchServiceTitle, messageEx);
                 _Logger.Error(messageEx);
+                _IsSaveFailed = true;
             }
         }
 
@@ -360,11 +368,13 @@ namespace HandPunchServiceManager.ViewModel
                     messageEx = $"Sourse SqlException{Environment.NewLine} {messageEx}";
                 _DialogService.ShowError(MessagesApp.HandPunchServiceTitle, messageEx);
                 _Logger.Error(messageEx);
+                _IsSaveFailed = true;
             }
             catch (Exception)
             {
                 _DialogService.ShowError(MessagesApp.HandPunchServiceTitle, messageEx);
                 _Logger.Error(messageEx);
+                _IsSaveFailed = true;
             }
         }
 
@@ -387,11 +397,13 @@ namespace HandPunchServiceManager.ViewModel
                     messageEx = $"Sourse SqlException{Environment.NewLine} {messageEx}";
                 _DialogService.ShowError(MessagesApp.HandPunchServiceTitle, messageEx);
                 _Logger.Error(messageEx);
+                _IsSaveFailed = true;
             }
             catch (Exception)
             {
                 _DialogService.ShowError(MessagesApp.HandPunchServiceTitle, messageEx);
                 _Logger.Error(messageEx);
+                _IsSaveFailed = true;
             }
         }
 
@@ -421,11 +433,13 @@ namespace HandPunchServiceManager.ViewModel
                     messageEx = $"Sourse SqlException{Environment.NewLine} {messageEx}";
                 _DialogService.ShowError(MessagesApp.HandPunchServiceTitle, messageEx);
                 _Logger.Error(messageEx);
+                _IsSaveFailed = true;
             }
             catch (Exception)
             {
                 _DialogService.ShowError(MessagesApp.HandPunchServiceTitle, messageEx);
                 _Logger.Error(messageEx);
+                _IsSaveFailed = true;
             }
         }
 
@@ -975,7 +989,7 @@ namespace HandPunchServiceManager.ViewModel
                 MessengerBusy.SetBusy(true);
                 // The constructor blocks on this call, so the view model is fully populated, or
                 // has shown an error, before it is returned.
-                SettingsTab netStandardSettings = _DataService.GetTotalSettingsAsync().Result;
+                SettingsTab netStandardSettings = _DataService.GetTotalSettingsAsync().GetAwaiter().GetResult();
                 DownloadInterval = netStandardSettings.DownloadInterval;
                 SynchronizeTime = netStandardSettings.SynchronizeTime;
                 // The database server option is stored only as the inverse of the local server

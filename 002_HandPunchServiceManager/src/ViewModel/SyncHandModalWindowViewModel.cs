@@ -92,11 +92,11 @@ namespace HandPunchServiceManager.ViewModel
                         {
                             MessengerBusy.SetBusy(true);
 
-                            // "All" target. If the list holds only "All" and the source device
-                            // itself, there is no other clock to copy to, so nothing is done.
+                            // "All" target. If the list holds only "All", or "All" and the source
+                            // device itself, there is no other clock to copy to, so nothing is done.
                             if (SelectedDeviceTo.Name == _All)
                             { //this only All, but is already synchronize
-                                if (DevicesTo.Count == 2 && DevicesTo[1].ID == SelectedDeviceFrom.ID)
+                                if (DevicesTo.Count == 1 || DevicesTo.Count == 2 && DevicesTo[1].ID == SelectedDeviceFrom.ID)
                                 {
                                     response.CompleteResultSynchronize = ActionResultModalWindow.NoPerformed;
                                 }

@@ -461,9 +461,8 @@ namespace HandPunchServiceManager.ViewModel
                 backupDates.Add(new BackupDate(null));
                 // Sorts newest first with the dateless entry ahead of every dated one, so
                 // FirstOrDefault picks the "all latest" choice; e.g. [null, 2024-05-02,
-                // 2024-05-01]. The comparer only checks d2 for null, so the dateless entry's first
-                // position rests on how List.Sort pairs items.
-                backupDates.Sort((d1, d2) => d2.Date.HasValue == false ? 1 : d2.Date.Value.CompareTo(d1.Date));
+                // 2024-05-01]. The dateless entry sorts as the latest possible date.
+                backupDates.Sort((d1, d2) => d2.Date.GetValueOrDefault(DateTime.MaxValue).CompareTo(d1.Date.GetValueOrDefault(DateTime.MaxValue)));
 
                 // Setting SelectedBackupDate below can fire ChangedSelectedBackupDatesCommand
                 // through the view; this flag makes that command return early so backups are not

@@ -365,7 +365,7 @@ namespace HandPunchServiceManager.ViewModel
                         SelectedDeviceUser = DeviceUsers.FirstOrDefault(u => u.ID == device.UserID);
                         if (_DialogService.ShowInformation(MessagesApp.HandPunchServiceTitle, MessagesApp.YouAreAboutToEnrollEmployeeHand(device.Name)))
                         {
-                            await RegisterHandAsync (device);
+                            if (!await RegisterHandAsync (device)) return;
                             SelectedDeviceUser.UserStatus = DeviceUserStatus.Pending;
                             foreach (var d in SelectedDeviceUser.Devices)
                             {
@@ -399,7 +399,7 @@ namespace HandPunchServiceManager.ViewModel
                     async (DeviceModel device) =>
                     {
                         SelectedDeviceUser = DeviceUsers.FirstOrDefault(u => u.ID == device.UserID);
-                        await CancelRegisterHandAsync(device);
+                        if (!await CancelRegisterHandAsync(device)) return;
                         SelectedDeviceUser.UserStatus = DeviceUserStatus.Error;
                         foreach (var d in SelectedDeviceUser.Devices)
                         {
@@ -596,8 +596,8 @@ namespace HandPunchServiceManager.ViewModel
                                 var devices = _DevicesToSelectedLocation;
                                 _DevicesToSelectedLocation = await LoadDevicesAsync(SelectedLocation);
                             }
-                            if (_DevicesToSelectedLocation != null && _DevicesToSelectedLocation.Count>0
-                                &&_DevicesToSelectedLocation[0].LocationID != SelectedLocation. LocationID)
+                            else if (_DevicesToSelectedLocation.Count == 0
+                                || _DevicesToSelectedLocation[0].LocationID != SelectedLocation. LocationID)
                             {
                                 var devices = _DevicesToSelectedLocation;
                                 _DevicesToSelectedLocation = await LoadDevicesAsync(SelectedLocation);
@@ -1410,13 +1410,14 @@ namespace HandPunchServiceManager.ViewModel
         /// Registration of the hand device.
         /// </summary>
         /// <returns></returns>
-        private async Task RegisterHandAsync(DeviceModel selectedDevice)
+        private async Task<bool> RegisterHandAsync(DeviceModel selectedDevice)
         {
             var messageEx = MessagesApp.ErrorConnectingToDevice;
             try
             {                
                 MessengerBusy.SetBusy(true);
                 await _DataService.RegisterHandToDeviceAsync(selectedDevice);               
+                return true;
             }
             catch (SqlException sqlEx)
             {
@@ -1449,15 +1450,17 @@ namespace HandPunchServiceManager.ViewModel
             {
                 MessengerBusy.SetBusy(false);
             }
+            return false;
         }
 
-        private async Task CancelRegisterHandAsync(DeviceModel selectedDevice)
+        private async Task<bool> CancelRegisterHandAsync(DeviceModel selectedDevice)
         {
             var messageEx = MessagesApp.ErrorConnectingToDevice;
             try
             {
                 MessengerBusy.SetBusy(true);
                 await _DataService.CancelRegisterHandToDeviceAsync(selectedDevice);               
+                return true;
             }
             catch (SqlException sqlEx)
             {
@@ -1490,6 +1493,7 @@ namespace HandPunchServiceManager.ViewModel
             {
                 MessengerBusy.SetBusy(false);
             }
+            return false;
         }
 
         private async Task ResetActionAsync(DeviceUserCurrent selectedDeviceUser)
