@@ -107,7 +107,7 @@ namespace WinserviceLauncher
 
         private void Start(int timeoutSeconds)
         {
-            if (IsNotValid(ServiceControllerStatus.Running))
+            if (IsAlreadyIn(ServiceControllerStatus.Running))
             {
                 return;
             }
@@ -131,7 +131,7 @@ namespace WinserviceLauncher
         /// Returns true when the service is already in the wanted status, so the caller can skip
         /// the request. Throws when the service is missing or not an own-process service.
         /// </summary>
-        private bool IsNotValid(ServiceControllerStatus status)
+        private bool IsAlreadyIn(ServiceControllerStatus status)
         {
             if (!ServiceExists())
             {
@@ -163,7 +163,7 @@ namespace WinserviceLauncher
         {
             var fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WinserviceLauncherConsole.exe");
 
-            using var p = new Process()
+            using var process = new Process()
             {
                 StartInfo =
                 {
@@ -174,16 +174,16 @@ namespace WinserviceLauncher
                 }
             };
 
-            p.Start();
+            process.Start();
             // Waits up to twice the timeout passed to the console, e.g. 5 seconds gives 10000 ms,
             // before falling back to polling.
-            p.WaitForExit(timeoutSeconds * 2000);
+            process.WaitForExit(timeoutSeconds * 2000);
 
             // Polls at most 70 times at 500 ms, about 35 more seconds, so ExitCode is read only
             // once the process has ended, if it ends in that span.
             for (int i = 0; i < 70; i++)
             {
-                if (p.HasExited)
+                if (process.HasExited)
                 {
                     break;
                 }
@@ -192,7 +192,7 @@ namespace WinserviceLauncher
 
             // Only an exit code of 1 from the console program counts as success; any other code,
             // including 0, throws.
-            if (p.ExitCode != 0x1)
+            if (process.ExitCode != 0x1)
             {
                 throw new InvalidOperationException("Operation failed!");
             }
@@ -200,7 +200,7 @@ namespace WinserviceLauncher
 
         private void Stop(int timeoutSeconds)
         {
-            if (IsNotValid(ServiceControllerStatus.Stopped))
+            if (IsAlreadyIn(ServiceControllerStatus.Stopped))
             {
                 return;
             }
@@ -222,7 +222,7 @@ namespace WinserviceLauncher
 
         private void Restart(int timeoutSeconds)
         {
-            if (IsNotValid(ServiceControllerStatus.Stopped))
+            if (IsAlreadyIn(ServiceControllerStatus.Stopped))
             {
                 Start(timeoutSeconds);
                 return;

@@ -111,18 +111,18 @@ namespace HandPunch.Tests
                 return;
             }
             var name = ProgramRunner.InstallService("Stopped");
-            System.Diagnostics.Process.Start("chmod", "666 \"" + System.IO.Path.Combine(ProgramRunner.ServicesFolder, name) + "\"").WaitForExit();
+            System.Diagnostics.Process.Start("chmod", "666 \"" + Path.Combine(ProgramRunner.ServicesFolder, name) + "\"").WaitForExit();
 
             // The programs are copied to a folder that the other user can read, as an install would be.
             var folder = ProgramRunner.TempFolder();
             foreach (var file in new[] { "WinserviceLauncherExample.exe", "WinserviceLauncher.dll",
                 "WinserviceLauncherConsole.exe", "System.ServiceProcess.dll" })
             {
-                System.IO.File.Copy(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file),
-                    System.IO.Path.Combine(folder, file));
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file),
+                    Path.Combine(folder, file));
             }
 
-            var result = ProgramRunner.Run(System.IO.Path.Combine(folder, "WinserviceLauncherExample.exe"), "start " + name, "nobody");
+            var result = ProgramRunner.Run(Path.Combine(folder, "WinserviceLauncherExample.exe"), "start " + name, "nobody");
 
             Assert.Equal("Running", result.Item2);
             Assert.Equal("Running", ProgramRunner.ServiceStatus(name));
