@@ -36,22 +36,22 @@ namespace WinserviceLauncherConsole
                         }
                     case "restart":
                         {
-                            int repeats = 5;
+                            int timeoutSeconds = 5;
                             if (args.Length > 2)
                             {
                                 // A non-numeric third argument falls back to 5 seconds instead of
                                 // failing.
-                                if (!int.TryParse(args[2], out repeats))
+                                if (!int.TryParse(args[2], out timeoutSeconds))
                                 {
-                                    repeats = 5;
+                                    timeoutSeconds = 5;
                                 }
                             }
                             ServiceController service = new ServiceController(servicename);
                             service.Stop();
-                            // Polls every 500 ms for up to repeats seconds, e.g. repeats 5 gives
+                            // Polls every 500 ms for up to timeoutSeconds, e.g. timeoutSeconds 5 gives
                             // 10 polls, about 5 s; zero or negative skips waiting. Start is
                             // attempted even if the service never reached Stopped.
-                            for (int i = 0; i<repeats*2; i++)
+                            for (int i = 0; i<timeoutSeconds*2; i++)
                             {
                                 System.Threading.Thread.Sleep(500);
                                 service.Refresh();
