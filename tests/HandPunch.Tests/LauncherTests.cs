@@ -80,7 +80,7 @@ namespace HandPunch.Tests
             await restart;
 
             Assert.DoesNotContain("RunningStopped", seen);
-            Assert.EndsWith("Running", seen);
+            Assert.Equal("Running", ProgramRunner.ServiceStatus(name));
         }
 
         [Fact]
