@@ -187,9 +187,9 @@ namespace HandPunchServiceManager.ViewModel
                         SelectedDeviceUser.ActionMenu = Model.ActionMenu.Select;
                         IsEnabledElementToEdit = true;
 
-                        foreach (var device in DeviceUsers)
+                        foreach (var deviceUser in DeviceUsers)
                         {
-                            device.SetFieldsDependingActionMenuAfterEditingOneRow();
+                            deviceUser.SetFieldsDependingActionMenuAfterEditingOneRow();
                         }
                        
                         Messenger.Default.Send<bool>(true, MessagesToken.TabsEnable);
@@ -222,9 +222,9 @@ namespace HandPunchServiceManager.ViewModel
                             await AddUpdateDeviceUserCurrentAsync(userCurrent, typeAction);
                             Messenger.Default.Send<bool>(true, MessagesToken.TabsEnable);
 
-                            foreach (var device in DeviceUsers)
+                            foreach (var deviceUser in DeviceUsers)
                             {
-                                device.SetFieldsDependingActionMenuAfterEditingOneRow();
+                                deviceUser.SetFieldsDependingActionMenuAfterEditingOneRow();
                             }
                         }
                         else
@@ -722,8 +722,8 @@ namespace HandPunchServiceManager.ViewModel
         {
             var vm = CommonServiceLocator.ServiceLocator.Current.GetInstance<SyncUserModalWindowViewModel>();
             Messenger.Default.Send<DeviceUserCurrent>(selectedDeviceUser.Clone(), MessagesToken.SendDeviceUserToModalWindowSyncUser);
-            var syncHandModalWindow = new SyncUserModalWindow();
-            syncHandModalWindow.ShowDialog();
+            var syncUserModalWindow = new SyncUserModalWindow();
+            syncUserModalWindow.ShowDialog();
         }
         private async Task CopyTo(DeviceUserCurrent selectedDeviceUser)
         {
@@ -1251,7 +1251,7 @@ namespace HandPunchServiceManager.ViewModel
             };
 
             var deviceUsersCurrent = new List<DeviceUserCurrent>();
-            var device1 = new DeviceUserCurrent()
+            var deviceUser1 = new DeviceUserCurrent()
             {
                 ID = 1,
                 LocationID = 1,
@@ -1260,9 +1260,9 @@ namespace HandPunchServiceManager.ViewModel
                 UserStatus = DeviceUserStatus.Error,
                 Devices = devicesFirstLot
             };
-            device1.CalculationFieldsToSimulatedData();
+            deviceUser1.CalculationFieldsToSimulatedData();
 
-            var device2 = new DeviceUserCurrent()
+            var deviceUser2 = new DeviceUserCurrent()
             {
                 ID = 2,
                 LocationID = 1,
@@ -1271,9 +1271,9 @@ namespace HandPunchServiceManager.ViewModel
                 UserStatus = DeviceUserStatus.Pending,
                 Devices = devicesSecondLot
             };
-            device2.CalculationFieldsToSimulatedData();
+            deviceUser2.CalculationFieldsToSimulatedData();
 
-            var device3 = new DeviceUserCurrent()
+            var deviceUser3 = new DeviceUserCurrent()
             {
                 ID = 3,
                 LocationID = 2,
@@ -1282,10 +1282,10 @@ namespace HandPunchServiceManager.ViewModel
                 UserStatus = DeviceUserStatus.Ready,
                 Devices = devicesThirdLot
             };
-            device3.CalculationFieldsToSimulatedData();
-            deviceUsersCurrent.Add(device1);
-            deviceUsersCurrent.Add(device2);
-            deviceUsersCurrent.Add(device3);
+            deviceUser3.CalculationFieldsToSimulatedData();
+            deviceUsersCurrent.Add(deviceUser1);
+            deviceUsersCurrent.Add(deviceUser2);
+            deviceUsersCurrent.Add(deviceUser3);
 
             DeviceUsers = new ObservableCollection<DeviceUserCurrent>(deviceUsersCurrent.Where(u => u.LocationID == selectedLocation.LocationID));
         }
@@ -1349,10 +1349,10 @@ namespace HandPunchServiceManager.ViewModel
                 var tmpdeviceUser = SelectedDeviceUser;
                 //outList in BD                    
                 var outListFromDB = await _DataService.GetDeviceUsersCurrentAsync(selectedLocation.LocationID);
-                var addX = Locations.Count;
+                var numberOfLocations = Locations.Count;
                 foreach (var outUser in outListFromDB)
                 {
-                    outUser.SetActionsMenuDependingOnConditions(addX);
+                    outUser.SetActionsMenuDependingOnConditions(numberOfLocations);
                     outUser.SetVisibilityBtnCancelDevices();
                 }
 
