@@ -150,7 +150,6 @@ namespace HandPunchServiceManager.ViewModel
                         /// load devices for selected location
                         if (_DevicesToSelectedLocation == null)
                         {
-                            var devices = _DevicesToSelectedLocation;
                             _DevicesToSelectedLocation = await LoadDevicesAsync(SelectedLocation);
                         }
 
@@ -218,8 +217,7 @@ namespace HandPunchServiceManager.ViewModel
 
                         if (SelectedDeviceUser.RestrictionIsPerformedThreshold())
                         {
-                            var typeAction = MessagesApp.UnableSaveUser;
-                            await AddUpdateDeviceUserCurrentAsync(userCurrent, typeAction);
+                            await AddUpdateDeviceUserCurrentAsync(userCurrent, MessagesApp.UnableSaveUser);
                             Messenger.Default.Send<bool>(true, MessagesToken.TabsEnable);
 
                             foreach (var deviceUser in DeviceUsers)
@@ -593,13 +591,11 @@ namespace HandPunchServiceManager.ViewModel
                             // load devices for selected location
                             if (_DevicesToSelectedLocation == null)
                             {
-                                var devices = _DevicesToSelectedLocation;
                                 _DevicesToSelectedLocation = await LoadDevicesAsync(SelectedLocation);
                             }
                             else if (_DevicesToSelectedLocation.Count == 0
                                 || _DevicesToSelectedLocation[0].LocationID != SelectedLocation. LocationID)
                             {
-                                var devices = _DevicesToSelectedLocation;
                                 _DevicesToSelectedLocation = await LoadDevicesAsync(SelectedLocation);
                             }
                         }
