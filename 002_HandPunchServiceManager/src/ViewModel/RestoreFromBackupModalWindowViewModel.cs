@@ -245,8 +245,8 @@ namespace HandPunchServiceManager.ViewModel
                     // two stay aligned by DownloadDate, not by reference.
                     _ListBackupDateDevices = bd.Select(b => b.Clone()).ToList();
 
-                    IEnumerable<DateTime> devices = bd.Select(b => b.DownloadDate);
-                    BackupDates = new ObservableCollection<DateTime>(devices);
+                    IEnumerable<DateTime> backupDates = bd.Select(b => b.DownloadDate);
+                    BackupDates = new ObservableCollection<DateTime>(backupDates);
 
                     // An empty list gives default(DateTime), which is DateTime.MinValue. The
                     // date-changed command refuses to run for that value.
