@@ -112,7 +112,7 @@ namespace HandPunchServiceManager.ViewModel
             }
         }
 
-        bool IsValidDevice()
+        bool IsValidDeviceUser()
         {
             // Valid means a user object is present and passes its own Validate check.
             return DeviceUserCurrent != null && DeviceUserCurrent.Validate();
@@ -172,11 +172,11 @@ namespace HandPunchServiceManager.ViewModel
         }
         void RegisterMessenges()
         {
-            Messenger.Default.Register<DeviceUserCurrent>(this, MessagesToken.UpdateDeviceUserManager, (dm) =>
+            Messenger.Default.Register<DeviceUserCurrent>(this, MessagesToken.UpdateDeviceUserManager, (du) =>
             {
                 // Each message replaces the edited user with the received instance, so the form
                 // edits that same object, which is later inserted and sent on.
-                SetProperties(dm);
+                SetProperties(du);
             });
         }
 
