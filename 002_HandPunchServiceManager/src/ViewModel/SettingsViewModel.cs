@@ -989,39 +989,39 @@ namespace HandPunchServiceManager.ViewModel
                 MessengerBusy.SetBusy(true);
                 // The constructor blocks on this call, so the view model is fully populated, or
                 // has shown an error, before it is returned.
-                SettingsTab netStandardSettings = _DataService.GetTotalSettingsAsync().GetAwaiter().GetResult();
-                DownloadInterval = netStandardSettings.DownloadInterval;
-                SynchronizeTime = netStandardSettings.SynchronizeTime;
+                SettingsTab settings = _DataService.GetTotalSettingsAsync().GetAwaiter().GetResult();
+                DownloadInterval = settings.DownloadInterval;
+                SynchronizeTime = settings.SynchronizeTime;
                 // The database server option is stored only as the inverse of the local server
                 // flag, so the two radio options always start out opposite each other.
-                IsCheckedDbServer = !netStandardSettings.IsCheckedLocalServer;
-                IsCheckedLocalServer = netStandardSettings.IsCheckedLocalServer;
-                IsMonday = netStandardSettings.IsMonday;
-                IsTuesday = netStandardSettings.IsTuesday;
-                IsWednsday = netStandardSettings.IsWednsday;
-                IsThersday = netStandardSettings.IsThersday;
-                IsFriday = netStandardSettings.IsFriday;
-                IsSaturday = netStandardSettings.IsSaturday;
-                IsSunday = netStandardSettings.IsSunday;
-                BackupTime = netStandardSettings.BackupTime;
-                TotalBackups = netStandardSettings.TotalBackups;
-                IsBackupMonday = netStandardSettings.IsBackupMonday;
-                IsBackupTuesday = netStandardSettings.IsBackupTuesday;
-                IsBackupWednsday = netStandardSettings.IsBackupWednsday;
-                IsBackupThersday = netStandardSettings.IsBackupThersday;
-                IsBackupFriday = netStandardSettings.IsBackupFriday;
-                IsBackupSaturday = netStandardSettings.IsBackupSaturday;
-                IsBackupSunday = netStandardSettings.IsBackupSunday;
-                IsDownloadLogs = netStandardSettings.IsDownloadLogs;
-                IsDisabledSynchronizeUsers = netStandardSettings.IsDisabledSynchronizeUsers;
+                IsCheckedDbServer = !settings.IsCheckedLocalServer;
+                IsCheckedLocalServer = settings.IsCheckedLocalServer;
+                IsMonday = settings.IsMonday;
+                IsTuesday = settings.IsTuesday;
+                IsWednsday = settings.IsWednsday;
+                IsThersday = settings.IsThersday;
+                IsFriday = settings.IsFriday;
+                IsSaturday = settings.IsSaturday;
+                IsSunday = settings.IsSunday;
+                BackupTime = settings.BackupTime;
+                TotalBackups = settings.TotalBackups;
+                IsBackupMonday = settings.IsBackupMonday;
+                IsBackupTuesday = settings.IsBackupTuesday;
+                IsBackupWednsday = settings.IsBackupWednsday;
+                IsBackupThersday = settings.IsBackupThersday;
+                IsBackupFriday = settings.IsBackupFriday;
+                IsBackupSaturday = settings.IsBackupSaturday;
+                IsBackupSunday = settings.IsBackupSunday;
+                IsDownloadLogs = settings.IsDownloadLogs;
+                IsDisabledSynchronizeUsers = settings.IsDisabledSynchronizeUsers;
                 // When user sync is disabled, the two "during" flags are not touched and keep
                 // their current values, which are false on a fresh instance.
                 if (!IsDisabledSynchronizeUsers)
                 {
-                    IsCheckedDuringBackup = netStandardSettings.SyncUsersBy == SyncUsersBy.Backup;
-                    IsCheckedDuringDownload = netStandardSettings.SyncUsersBy == SyncUsersBy.Download;
+                    IsCheckedDuringBackup = settings.SyncUsersBy == SyncUsersBy.Backup;
+                    IsCheckedDuringDownload = settings.SyncUsersBy == SyncUsersBy.Download;
                 }
-                IsEnableRealTimeUpdate = netStandardSettings.IsRealTimeUpdate;
+                IsEnableRealTimeUpdate = settings.IsRealTimeUpdate;
                 // The snapshot is taken after every property is assigned, so a freshly loaded
                 // screen is not dirty and Save and Cancel start disabled.
                 CopyInitializeValues();
