@@ -265,10 +265,7 @@ namespace HandPunchServiceManager.ViewModel
             try
             {
                 MessengerBusy.SetBusy(true);
-                var t = _DataService.GetDeletedLocationsAsync();
-                await t;
-
-                List<Location> deletedLocations = t.Result.ToList();
+                List<Location> deletedLocations = (await _DataService.GetDeletedLocationsAsync()).ToList();
                 Locations = new ObservableCollection<Location>(deletedLocations);
             }
             catch (SqlException ex)
