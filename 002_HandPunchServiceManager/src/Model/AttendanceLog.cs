@@ -25,18 +25,18 @@ namespace HandPunchServiceManager.Model
             }
         }
 
-        private long _DeviceUseIdr;
+        private long _DeviceUserId;
 
         /// <summary>
         /// UserID
         /// </summary>
         public long DeviceUserId
         {
-            get => _DeviceUseIdr;
+            get => _DeviceUserId;
             set
             {
-                if (_DeviceUseIdr == value) return;
-                _DeviceUseIdr = value;
+                if (_DeviceUserId == value) return;
+                _DeviceUserId = value;
                 RaisePropertyChanged(() => DeviceUserId);
             }
         }
