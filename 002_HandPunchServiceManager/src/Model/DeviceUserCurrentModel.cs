@@ -530,9 +530,9 @@ namespace HandPunchServiceManager.Model
         {
             // Only the first device pending enrollment is used; every other device gets its cancel
             // button set for the pending-elsewhere state.
-            var existDevicesWithStatusPendingEnrollment = Devices.FirstOrDefault(d => d.IsDeviceStatusPendingEnrollment());
+            var deviceWithStatusPendingEnrollment = Devices.FirstOrDefault(d => d.IsDeviceStatusPendingEnrollment());
             // нет устройств со статусом - Pending Enrollment
-            if (existDevicesWithStatusPendingEnrollment == null)
+            if (deviceWithStatusPendingEnrollment == null)
             {
                 foreach (var device in Devices)
                 {
@@ -542,7 +542,7 @@ namespace HandPunchServiceManager.Model
             // есть устройство со статусом - Pending Enrollment
             else
             {
-                var idDeviceStatusPendingEnrollment = existDevicesWithStatusPendingEnrollment.ID;
+                var idDeviceStatusPendingEnrollment = deviceWithStatusPendingEnrollment.ID;
                 foreach (DeviceModel device in Devices)
                 {
                     if (device.ID == idDeviceStatusPendingEnrollment)
@@ -771,20 +771,20 @@ namespace HandPunchServiceManager.Model
 
         public bool IsChangesItem()
         {
-            // With no devices, result stays false, so only the user's own fields decide.
-            var result = false;
-            var result2 = UserName == _UserNameOld &&
+            // With no devices, deviceChanged stays false, so only the user's own fields decide.
+            var deviceChanged = false;
+            var userFieldsUnchanged = UserName == _UserNameOld &&
                       Threshold == _ThresholdOld &&
                       AccessLevel == _AccessLevelOld &&
                       TimeZone == _TimeZoneOld;
             foreach (DeviceModel device in Devices)
             {
-                result = device.IsChangesItem();
-                if (result)
+                deviceChanged = device.IsChangesItem();
+                if (deviceChanged)
                     break;
             }
             // True when the user's own fields changed or a device reported a change.
-            return !result2 || result;
+            return !userFieldsUnchanged || deviceChanged;
         }
 
         public void SetUserStatus_ActionStateToDevices(DeviceUserStatus status, ActionState actionState)
