@@ -94,10 +94,10 @@ namespace HandPunchServiceManager.Model
         private string _HandTemplateOld;
         private string _HandTemplate;
 
-        private System.Windows.Visibility _VisibilityBtnHandTemplate = System.Windows.Visibility.Collapsed;
-        private System.Windows.Media.SolidColorBrush _ForegroundStatus;
+        private Visibility _VisibilityBtnHandTemplate = Visibility.Collapsed;
+        private SolidColorBrush _ForegroundStatus;
         private string _DeviceStatus;
-        private System.Windows.Visibility _VisibilityBtnCancelHandTemplate = System.Windows.Visibility.Hidden;
+        private Visibility _VisibilityBtnCancelHandTemplate = Visibility.Hidden;
 
 
         private string _UserNameOld;
@@ -108,7 +108,7 @@ namespace HandPunchServiceManager.Model
         private DateTime _ActionTime;
         private DateTime _CompletionTime;
         private string _DownloadUsersStatus;
-        private System.Windows.Media.SolidColorBrush _ForegroundDownloadUsersStatus;
+        private SolidColorBrush _ForegroundDownloadUsersStatus;
         private string _Error;
 
         #endregion
@@ -545,7 +545,7 @@ namespace HandPunchServiceManager.Model
         /// matched by substring. DeviceStatus must be non-null before this is read, or Contains
         /// throws.
         /// </summary>
-        public System.Windows.Media.SolidColorBrush ForegroundStatus
+        public SolidColorBrush ForegroundStatus
         {
             get
             {
@@ -696,7 +696,7 @@ namespace HandPunchServiceManager.Model
             }
         }
 
-        public System.Windows.Media.SolidColorBrush ForegroundDownloadUsersStatus
+        public SolidColorBrush ForegroundDownloadUsersStatus
         {
             get
             {

@@ -115,7 +115,7 @@ namespace HandPunchServiceManager.Model
         /// <summary>
         /// Materialised with ToList so the clones are created only once.
         /// </summary>
-        public static System.Collections.Generic.List<UserBackup> CloneUsers(this System.Collections.Generic.IEnumerable<UserBackup> userBackups) =>
+        public static List<UserBackup> CloneUsers(this IEnumerable<UserBackup> userBackups) =>
             userBackups.Select(u => u.Clone()).ToList();
     }
 }
