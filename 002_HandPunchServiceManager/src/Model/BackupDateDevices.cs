@@ -23,12 +23,11 @@ namespace HandPunchServiceManager.Model
         /// </summary>
         public BackupDateDevices Clone()
         {
-            var result=new BackupDateDevices()
+            return new BackupDateDevices()
             {
                 DownloadDate = DownloadDate,
                 Devices = Devices.Select(d=>d.CloneShort()).ToList()
             };
-            return result;
         }
     }
 }
