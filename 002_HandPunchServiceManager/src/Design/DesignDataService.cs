@@ -166,7 +166,7 @@ namespace HandPunchServiceManager.Design
             {
                 DeviceModel device = new DeviceModel();
                 device.Name = "device123456";
-                List<AttendanceLog> path = new List<AttendanceLog>()
+                List<AttendanceLog> attendanceLogs = new List<AttendanceLog>()
                 {
                    new AttendanceLog
                    {
@@ -194,7 +194,7 @@ namespace HandPunchServiceManager.Design
                      TACode=124
                    }
                 };
-                return path;
+                return attendanceLogs;
             });
         }
         /// <summary>

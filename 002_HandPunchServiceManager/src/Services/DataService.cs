@@ -458,12 +458,12 @@ namespace HandPunchServiceManager.Services
             int countCharRemove = pathErrorLog.Length + 1;
 
             var names = filesInDir.Select(n => n.Remove(0, countCharRemove).Replace(".log", "")).ToList();
-            var currentLogFiles = names.FirstOrDefault(n => IsNotContainsNumber(n));
-            if (string.IsNullOrWhiteSpace(currentLogFiles))
+            var currentLogFile = names.FirstOrDefault(n => IsNotContainsNumber(n));
+            if (string.IsNullOrWhiteSpace(currentLogFile))
                 return names;
 
-            names.Remove(currentLogFiles);
-            names.Insert(0, currentLogFiles);
+            names.Remove(currentLogFile);
+            names.Insert(0, currentLogFile);
             return names;
         }
 
@@ -889,12 +889,12 @@ namespace HandPunchServiceManager.Services
         /// </summary>
         private bool GetSettingsIsSyncUsers(List<Variable> variables)
         {
-            var downloadLogs = variables.FirstOrDefault(d => d.Name == "SyncUsers");
-            if (downloadLogs == null)
+            var syncUsers = variables.FirstOrDefault(d => d.Name == "SyncUsers");
+            if (syncUsers == null)
                 throw new Exception("VariableValue SyncUsers not found");
-            else if (downloadLogs.Value == "Enable")
+            else if (syncUsers.Value == "Enable")
                 return false;
-            else if (downloadLogs.Value == "Disable")
+            else if (syncUsers.Value == "Disable")
                 return true;
             else
                 throw new Exception("VariableValue SyncUsers not found");
@@ -902,12 +902,12 @@ namespace HandPunchServiceManager.Services
 
         private SyncUsersBy GetSettingsSyncUsersBy(List<Variable> variables)
         {
-            var downloadLogs = variables.FirstOrDefault(d => d.Name == "SyncUsersBy");
-            if (downloadLogs == null)
+            var syncUsersBy = variables.FirstOrDefault(d => d.Name == "SyncUsersBy");
+            if (syncUsersBy == null)
                 throw new Exception("VariableValue SyncUsersBy not found");
-            else if (downloadLogs.Value == "Backup")
+            else if (syncUsersBy.Value == "Backup")
                 return SyncUsersBy.Backup;
-            else if (downloadLogs.Value == "Download")
+            else if (syncUsersBy.Value == "Download")
                 return SyncUsersBy.Download;
             else
                 throw new Exception("VariableValue SyncUsersBy not found");
@@ -915,12 +915,12 @@ namespace HandPunchServiceManager.Services
 
         private bool GetSettingsIsRealTimeUpdate(List<Variable> variables)
         {
-            var downloadLogs = variables.FirstOrDefault(d => d.Name == "RealTimeUpdate");
-            if (downloadLogs == null)
+            var realTimeUpdate = variables.FirstOrDefault(d => d.Name == "RealTimeUpdate");
+            if (realTimeUpdate == null)
                 throw new Exception("VariableValue RealTimeUpdate not found");
-            else if (downloadLogs.Value == "Enable")
+            else if (realTimeUpdate.Value == "Enable")
                 return true;
-            else if (downloadLogs.Value == "Disable")
+            else if (realTimeUpdate.Value == "Disable")
                 return false;
             else
                 throw new Exception("VariableValue RealTimeUpdate not found");
@@ -1287,10 +1287,10 @@ namespace HandPunchServiceManager.Services
         {
             var usersAndDevices = GetDeviceUsersCurrent(locationID);
             var users = usersAndDevices.Item1;
-            var device = usersAndDevices.Item2;
+            var devices = usersAndDevices.Item2;
             foreach (var user in users)
             {
-                foreach (var item in device)
+                foreach (var item in devices)
                 {
                     if (item.UserID == user.ID)
                     {
