@@ -1276,14 +1276,14 @@ namespace HandPunchServiceManager.Services
 
         public Task<List<DeviceUserCurrent>> GetDeviceUsersCurrentAsync(int locationID)
         {
-            return Task.Factory.StartNew(() => FormatingGeviceUsersCurrent(locationID));
+            return Task.Factory.StartNew(() => FormatingDeviceUsersCurrent(locationID));
         }
 
         /// <summary>
         /// Attaches each device row to the user with the same ID, then derives each user's action
         /// time from those devices.
         /// </summary>
-        private List<DeviceUserCurrent> FormatingGeviceUsersCurrent(int locationID)
+        private List<DeviceUserCurrent> FormatingDeviceUsersCurrent(int locationID)
         {
             var usersAndDevices = GetDeviceUsersCurrent(locationID);
             var users = usersAndDevices.Item1;
