@@ -32,16 +32,16 @@ namespace HandPunchServiceManager.CSV
                 CsvFile file = new CsvFile();
                 file.Headers.AddRange(HEADER.Split(','));
 
-                foreach (var container in users)
+                foreach (var user in users)
                 {
                     CsvRecord rec = new CsvRecord();
-                    rec.Fields.Add(container.UserID.ToString());
-                    rec.Fields.Add(container.UserName ?? "");
-                    rec.Fields.Add(container.Privilege.ToString());
+                    rec.Fields.Add(user.UserID.ToString());
+                    rec.Fields.Add(user.UserName ?? "");
+                    rec.Fields.Add(user.Privilege.ToString());
                     // Template may be null; the writer receives it as given.
-                    rec.Fields.Add(container.Template);
-                    rec.Fields.Add(container.Threshold.ToString());
-                    rec.Fields.Add(container.TimeZone.ToString());
+                    rec.Fields.Add(user.Template);
+                    rec.Fields.Add(user.Threshold.ToString());
+                    rec.Fields.Add(user.TimeZone.ToString());
                     file.Records.Add(rec);
                 }
                 using (CsvWriter cw = new CsvWriter())
