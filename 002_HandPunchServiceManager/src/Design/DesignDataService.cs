@@ -164,8 +164,6 @@ namespace HandPunchServiceManager.Design
         {
                  return Task.Factory.StartNew(() =>
             {
-                DeviceModel device = new DeviceModel();
-                device.Name = "device123456";
                 List<AttendanceLog> attendanceLogs = new List<AttendanceLog>()
                 {
                    new AttendanceLog
