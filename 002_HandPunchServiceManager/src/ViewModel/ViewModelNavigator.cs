@@ -39,7 +39,7 @@ namespace HandPunchServiceManager.ViewModel
         private ViewModelBase GetViewModelLazzyInitializing<T>(ViewModelBase viewModel) where T : ViewModelBase
         {
             if (viewModel == null)
-                viewModel = (ViewModelBase)ServiceLocator.Current.GetInstance<T>();
+                viewModel = ServiceLocator.Current.GetInstance<T>();
             return viewModel;
         }
         #endregion

@@ -30,7 +30,7 @@ namespace HandPunchServiceManager.Views
 
             if (e.Row != null)
             {
-                GridViewRow rowchk = (GridViewRow)e.Row;
+                GridViewRow rowchk = e.Row;
                 DeviceUserCurrent rowUser = rowchk.Item as DeviceUserCurrent;
                 // A person is identified by ID together with LocationID, so the same ID at another
                 // location counts as a separate row.
