@@ -229,10 +229,8 @@ namespace HandPunchServiceManager.ViewModel
                 _DialogService.ShowError(MessagesApp.HandPunchServiceTitle, message);
                 _Logger.Error(message);
             }
-            catch (Exception f)
+            catch (Exception)
             {
-                string exceptionMessage = f.Message;
-
                 _DialogService.ShowError(MessagesApp.HandPunchServiceTitle, message);
                 _Logger.Error(message);
             }

@@ -140,8 +140,7 @@ namespace HandPunchServiceManager.ViewModel
                                     // This uses _ConnectionString from the last successful test.
                                     // The command itself never checks that a test ran; only the
                                     // IsEnabledCreateUpdate binding prevents that.
-                                    var t = _DataService.CreateOrUpdateDatabaseAsync(_ConnectionString);
-                                    await t;
+                                    await _DataService.CreateOrUpdateDatabaseAsync(_ConnectionString);
 
                                     // The success text and the Close button are set before the
                                     // broadcast, so listeners that react to the message see the
@@ -651,8 +650,7 @@ namespace HandPunchServiceManager.ViewModel
 
         private List<string> GetAuthentications()
         {
-            List<string> authentications = new List<string> { WINDOWS_AUTHENTICATION, SQL_SERVER_AUTHENTICATION };
-            return authentications;
+            return new List<string> { WINDOWS_AUTHENTICATION, SQL_SERVER_AUTHENTICATION };
         }
     }
 }

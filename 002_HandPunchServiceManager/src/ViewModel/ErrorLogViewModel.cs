@@ -195,9 +195,8 @@ namespace HandPunchServiceManager.ViewModel
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var mesGlobal = ex.Message;
                 _DialogService.ShowError(MessagesApp.HandPunchServiceTitle, mesEx);
                 _Logger.Error(mesEx);
             }
@@ -255,8 +254,7 @@ namespace HandPunchServiceManager.ViewModel
             try
             {
                 MessengerBusy.SetBusy(true);
-                var document = _DataService.LoadCurrentErrorLog(SelectedFileName);
-                DocumentErrorsLog = document; 
+                DocumentErrorsLog = _DataService.LoadCurrentErrorLog(SelectedFileName);
             }
             catch (Exception)
             {

@@ -345,43 +345,31 @@ namespace HandPunchServiceManager.ViewModel
 
         private bool IsCanStartService()
         {
-            bool bStarting = false;
-
             if (_IsBusy)
             {
                 return false;
             }
 
-            bStarting = _Launcher.GetStatus() == ServiceControllerStatus.Stopped;
-            
-            return bStarting;
+            return _Launcher.GetStatus() == ServiceControllerStatus.Stopped;
         }
 
         private bool IsCanReStartService()
         {
-            bool bRestarting = false;
-
             if (_IsBusy)
             {
                 return false;
             }
 
-            bRestarting = _Launcher.GetStatus() == ServiceControllerStatus.Running;
-
-            return bRestarting;
+            return _Launcher.GetStatus() == ServiceControllerStatus.Running;
         }
 
         private bool IsCanStopService()
         {
-            bool bStopping = false;
-
             if (_IsBusy)
             {
                 return false;
             }
-            bStopping = _Launcher.GetStatus() == ServiceControllerStatus.Running;
-            
-            return bStopping;
+            return _Launcher.GetStatus() == ServiceControllerStatus.Running;
         }
 
         private void RaiseCommandCanExecute()
