@@ -516,9 +516,9 @@ namespace HandPunchServiceManager.ViewModel
           
             // Another screen sends true to put this view straight into its finished state: Close
             // shown and enabled, Create/Update disabled.
-            Messenger.Default.Register<bool>(this, MessagesToken.CreateDatabaseReview, (act) =>
+            Messenger.Default.Register<bool>(this, MessagesToken.CreateDatabaseReview, (isReview) =>
             {
-                if (act)
+                if (isReview)
                 {
                     SetContentCreateOrUpdate();
                 }

@@ -30,7 +30,7 @@ namespace HandPunchServiceManager.ViewModel
 
 	        // True when the FullVersion setting is on; it gates the extra screens registered
 	        // below.
-	        bool isdemo = Properties.Settings.Default.FullVersion;
+	        bool isFullVersion = Properties.Settings.Default.FullVersion;
 
             // The designer gets DesignDataService so views render without the real data source.
             if (ViewModelBase.IsInDesignModeStatic)
@@ -56,7 +56,7 @@ namespace HandPunchServiceManager.ViewModel
 	        // These view models exist only when FullVersion is true. Their getters below throw
 	        // from SimpleIoc if read while it is false, so views bound to them must stay hidden
 	        // then.
-	        if (isdemo)
+	        if (isFullVersion)
 	        {
 		        SimpleIoc.Default.Register<LocationsViewModel>();
 				SimpleIoc.Default.Register<DevicesViewModel>();
@@ -68,14 +68,14 @@ namespace HandPunchServiceManager.ViewModel
 	        SimpleIoc.Default.Register<UserManagementViewModel>();
 	        SimpleIoc.Default.Register<RegisterViewModel>();
             SimpleIoc.Default.Register<TabControlViewModel>();
-	        if (isdemo)
+	        if (isFullVersion)
 	        {
 		        SimpleIoc.Default.Register<LocationManagementViewModel>();
 		        SimpleIoc.Default.Register<DeletedLocationsViewModel>();
 				SimpleIoc.Default.Register<DeviceManagementViewModel>();
 			}
 			SimpleIoc.Default.Register<DatabaseCreateViewModel>();
-			if (isdemo)
+			if (isFullVersion)
 			{
 				SimpleIoc.Default.Register<SettingsViewModel>();
 				SimpleIoc.Default.Register<UserBackupViewModel>();

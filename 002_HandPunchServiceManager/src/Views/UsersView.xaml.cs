@@ -78,18 +78,18 @@ namespace HandPunchServiceManager.Views
 
         private void actionMenuComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            RadComboBox c = (RadComboBox)sender;
+            RadComboBox comboBox = (RadComboBox)sender;
             // An empty menu means nothing can be selected yet, so no row is opened.
-            if (c.Items.Count == 0)
+            if (comboBox.Items.Count == 0)
             {
                 return;
             }
             // This cast assumes the combo box sits directly in the template's StackPanel, inside
             // the grid cell.
-            var p = (GridViewCell)((StackPanel)c.Parent).Parent;
-            if (p.ParentRow is GridViewRow)
+            var cell = (GridViewCell)((StackPanel)comboBox.Parent).Parent;
+            if (cell.ParentRow is GridViewRow)
             {
-                GridViewRow row = (p.ParentRow as GridViewRow);
+                GridViewRow row = (cell.ParentRow as GridViewRow);
                 var rowUser = (row.Item as DeviceUserCurrent);
                 if (rowUser != null && rowUser.ActionMenu != ActionMenu.Select)
                 {
