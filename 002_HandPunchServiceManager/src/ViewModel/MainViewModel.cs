@@ -9,7 +9,6 @@ using System;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows;
-using Messenge = HandPunchServiceManager.Services.MessengerBusy;
 
 namespace HandPunchServiceManager.ViewModel
 {
@@ -55,7 +54,7 @@ namespace HandPunchServiceManager.ViewModel
 
         private RelayCommand _RegisterCommand;
 
-        private RelayCommand _AbouCommand;
+        private RelayCommand _AboutCommand;
 
         #endregion Commands
 
@@ -212,7 +211,7 @@ namespace HandPunchServiceManager.ViewModel
         {
             get
             {
-                return _AbouCommand ?? (_AbouCommand = new RelayCommand(
+                return _AboutCommand ?? (_AboutCommand = new RelayCommand(
                                        () =>
                                        {
                                            System.Diagnostics.Process.Start(Links.About);
@@ -491,7 +490,7 @@ namespace HandPunchServiceManager.ViewModel
         /// </summary>
         private async void SetCurrentViewModel()
         {
-            Messenge.SetBusy(true);
+            MessengerBusy.SetBusy(true);
 
             try
             {
@@ -538,7 +537,7 @@ namespace HandPunchServiceManager.ViewModel
             }
             finally
             {
-                Messenge.SetBusy(false);
+                MessengerBusy.SetBusy(false);
                 SetVisibility(_ActivationState);
                 SetMessage(_ActivationState);
                 // Sent with the inverse value, so when the service exists this shows the service
@@ -697,7 +696,7 @@ namespace HandPunchServiceManager.ViewModel
         {
             // Nests inside the busy count set by SetCurrentViewModel; every SetBusy(true) needs a
             // matching SetBusy(false) or the busy indicator stays on.
-            Messenge.SetBusy(true);
+            MessengerBusy.SetBusy(true);
             try
             {
                 var state = await _DataService.CheckStateDatabaseInstallerAsync();
@@ -724,7 +723,7 @@ namespace HandPunchServiceManager.ViewModel
             }
             // Outside a finally block, but the catch above handles every exception, so the
             // matching SetBusy(false) still runs.
-            Messenge.SetBusy(false);
+            MessengerBusy.SetBusy(false);
         }
         #endregion Check License Key and Database
 
