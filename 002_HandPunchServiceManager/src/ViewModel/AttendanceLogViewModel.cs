@@ -229,8 +229,10 @@ namespace HandPunchServiceManager.ViewModel
                 _DialogService.ShowError(MessagesApp.HandPunchServiceTitle, message);
                 _Logger.Error(message);
             }
-            catch (Exception)
+            catch (Exception f)
             {
+                string exceptionMessage = f.Message;
+
                 _DialogService.ShowError(MessagesApp.HandPunchServiceTitle, message);
                 _Logger.Error(message);
             }

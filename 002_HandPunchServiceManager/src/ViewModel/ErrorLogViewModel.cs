@@ -195,8 +195,9 @@ namespace HandPunchServiceManager.ViewModel
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                var mesGlobal = ex.Message;
                 _DialogService.ShowError(MessagesApp.HandPunchServiceTitle, mesEx);
                 _Logger.Error(mesEx);
             }
